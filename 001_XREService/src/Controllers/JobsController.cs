@@ -60,7 +60,7 @@ namespace XREService.Controllers
             {
                 orderBy = nameof(Job.CreationTimeUtc);
             }
-            var keySelector = OrderByParser.Parse<Job>(orderBy, out isDesc);
+            var keySelector = OrderByParser.Parse<Job>(orderBy, ref isDesc);
             var query =
                 _context.Jobs
                 .Include(x => x.Source).ThenInclude(x => x.Credential)
@@ -467,9 +467,9 @@ namespace XREService.Controllers
             {
                 case State.Waiting:
                 case State.Loading:
-                case State.Active:
+                case State.InProgress:
                 case State.Cancelling:
-                case State.Failed:
+                case State.Error:
                     break;
                 default:
                     return BadRequest();

@@ -8,28 +8,6 @@ namespace XREService.Controllers
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.EntityFrameworkCore;
 
-    public interface IRepositoryBase<T, Id>
-        where T : class
-        where Id : IEquatable<Id>
-    {
-        Expression<Func<T, Id>> KeyExpression();
-
-        IQueryable<T> Load();
-    }
-
-    public interface IRepository<T, Id>
-        where T : class
-        where Id : IEquatable<Id>
-    {
-        Task<IActionResult> DeleteAsync(Id id);
-        Task<ActionResult<T>> GetAsync(Id id);
-        Task<ActionResult<System.Collections.Generic.IEnumerable<T>>> GetAllAsync();
-        Task<IActionResult> PatchAsync(Id id, JsonPatchDocument<T> patch);
-        Task<ActionResult<T>> PostAsync(T entry);
-        Task<IActionResult> PutAsync(Id id, T entry);
-        Task<bool> EntryExistsAsync(Id id);
-    }
-
     public class Repository<Ctx, Ctrl, T, Id> : IRepository<T, Id>
         where Ctx : DbContext
         where Ctrl : ControllerBase, IRepositoryBase<T, Id>

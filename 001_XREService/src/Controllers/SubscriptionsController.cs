@@ -159,6 +159,14 @@ namespace XREService.Controllers
             return Ok(result);
         }
 
+        /// <summary>The changes linked to a subscription with a ChangeId above sinceChangeId, run in SQL.</summary>
+        private IQueryable<Change> _GetChangesQuery(Guid id, long sinceChangeId)
+        {
+            return _context.SubscriptionChanges
+                .Where(x => x.SubscriptionId == id && x.ChangeId > sinceChangeId)
+                .Select(x => x.Change);
+        }
+
         // IRepositoryBase<Subscription, Guid>
 
         [NonAction]

@@ -13,34 +13,33 @@ namespace XREService.Migrations
 			migrationBuilder.AddColumn<int>(
 				name: "DynamicCapabilityMask",
 				table: "ExportPresets",
-				nullable: false,
+				nullable: true,
 				defaultValue: CtsPlugInDynamicCaps.CtsPlugInDynamicExporterCapsMask_v1 );
 
-			// No default value is given, so every existing row receives 0 for this NOT NULL
-			// column.
+			// No default value is given, so every existing row receives NULL for this column.
 			migrationBuilder.AddColumn<int>(
 				name: "ExporterPassThroughDataType",
 				table: "ExportPresets",
-				nullable: false );
+				nullable: true );
 
-			// Same as above: existing rows get 0.
+			// Same as above: existing rows get NULL.
 			migrationBuilder.AddColumn<int>(
 				name: "ExporterPassThroughDataTypeMask",
 				table: "ExportPresets",
-				nullable: false );
+				nullable: true );
 
 			// Existing rows get the v1 static mask, matching the dynamic mask default.
 			migrationBuilder.AddColumn<int>(
 				name: "StaticCapabilityMask",
 				table: "ExportPresets",
-				nullable: false,
+				nullable: true,
 				defaultValue: CtsPlugInStaticCaps.CtsPlugInStaticExporterCapsMask_v1 );
 
-			// Existing export settings get ClosedCaptionMode 0.
+			// Existing export settings get no ClosedCaptionMode (NULL).
 			migrationBuilder.AddColumn<int>(
 				name: "ClosedCaptionMode",
 				table: "ExportInfos",
-				nullable: false );
+				nullable: true );
 		}
 
 		/// <summary>

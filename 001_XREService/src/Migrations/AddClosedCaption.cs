@@ -60,6 +60,11 @@ namespace XREService.Migrations
             // running without foreign-key checks.
             migrationBuilder.Sql("PRAGMA foreign_keys=ON", true);
             migrationBuilder.Sql("PRAGMA foreign_key_check", true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Details_ClosedCaptionFileLocationId",
+                table: "Details",
+                column: "ClosedCaptionFileLocationId");
             #endregion
         }
 

@@ -53,6 +53,17 @@ namespace XREService.Migrations
             migrationBuilder.Sql("ALTER TABLE NEW_ExportInfos RENAME TO ExportInfos", true);
             migrationBuilder.Sql("PRAGMA foreign_keys=ON", true);
             migrationBuilder.Sql("PRAGMA foreign_key_check", true);
+
+            // The rebuilt table has lost the indexes of the old one.
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ExportPresetId",
+                table: "ExportInfos",
+                column: "ExportPresetId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ProjectTemplateId",
+                table: "ExportInfos",
+                column: "ProjectTemplateId");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)

@@ -18,12 +18,12 @@ namespace XREService.Migrations
                 {
                     ChangeId = table.Column<long>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    FilesChanged = table.Column<int>(nullable: false),
-                    TotalFiles = table.Column<int>(nullable: false),
-                    LastChange = table.Column<DateTime>(nullable: false),
-                    FileSetId = table.Column<Guid>(nullable: true),
-                    PresetHash = table.Column<string>(nullable: true),
-                    InputHash = table.Column<string>(nullable: true)
+                    Resource = table.Column<int>(nullable: false),
+                    Event = table.Column<int>(nullable: false),
+                    DataTime = table.Column<DateTime>(nullable: false),
+                    Id = table.Column<Guid>(nullable: true),
+                    KeyPath = table.Column<string>(nullable: true),
+                    Value = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -50,12 +50,12 @@ namespace XREService.Migrations
                 {
                     ExportPresetId = table.Column<Guid>(nullable: false),
                     ExportPresetName = table.Column<string>(nullable: false),
-                    ExportPresetText = table.Column<string>(nullable: false),
-                    ExportPresetDescription = table.Column<string>(nullable: false),
-                    ExportPresetThreads = table.Column<int>(nullable: false),
-                    ExportPresetPriority = table.Column<int>(nullable: false),
-                    IsFactoryPreset = table.Column<bool>(nullable: false),
-                    PresetLicensed = table.Column<string>(nullable: true)
+                    ExportPresetVisibleName = table.Column<string>(nullable: false),
+                    Contents = table.Column<string>(nullable: false),
+                    StaticCapability = table.Column<int>(nullable: false),
+                    DynamicCapability = table.Column<int>(nullable: false),
+                    CustomFolderSelectionDialog = table.Column<bool>(nullable: false),
+                    FileExtentions = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -68,7 +68,7 @@ namespace XREService.Migrations
                 {
                     ProjectTemplateId = table.Column<Guid>(nullable: false),
                     ProjectTemplateName = table.Column<string>(nullable: false),
-                    ProjectTemplateDescription = table.Column<string>(nullable: false)
+                    ProjectTemplatePath = table.Column<string>(nullable: false)
                 },
                 constraints: table =>
                 {
@@ -77,13 +77,11 @@ namespace XREService.Migrations
 
             migrationBuilder.CreateTable(
                 name: "Subscriptions",
-                columns: table => new
-                {
+                columns: table => new {
                     SubscriptionId = table.Column<Guid>(nullable: false),
-                    LastFileCheck = table.Column<DateTime>(nullable: true)
+                    Expiry = table.Column<DateTime>(nullable: true)
                 },
-                constraints: table =>
-                {
+                constraints: table => {
                     table.PrimaryKey("PK_Subscriptions", x => x.SubscriptionId);
                 });
 
@@ -116,11 +114,12 @@ namespace XREService.Migrations
                     ExportInfoId = table.Column<Guid>(nullable: false),
                     ExportPresetId = table.Column<Guid>(nullable: false),
                     ProjectTemplateId = table.Column<Guid>(nullable: true),
-                    MakeSubfolder = table.Column<bool>(nullable: false),
-                    PurgeFolder = table.Column<bool>(nullable: false),
-                    KeepProjects = table.Column<bool>(nullable: false),
-                    PreserveSubFolders = table.Column<bool>(nullable: false),
-                    TemplateData = table.Column<string>(nullable: true)
+                    ExportTo16bit2ch = table.Column<bool>(nullable: false),
+                    DisplayTimecode = table.Column<bool>(nullable: false),
+                    ExportBetweenInOut = table.Column<bool>(nullable: false),
+                    ExportGrowing = table.Column<bool>(nullable: false),
+                    RestripeTimeCode = table.Column<bool>(nullable: false),
+                    StartTimeCode = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -139,30 +138,45 @@ namespace XREService.Migrations
                         onDelete: ReferentialAction.SetNull);
                 });
 
+            // Join table linking each change to every subscription that should receive it.
             migrationBuilder.CreateTable(
                 name: "SubscriptionChanges",
-                columns: table => new
-                {
-                    SubscriptionId = table.Column<Guid>(nullable: false),
-                    CurrentChangeIndex = table.Column<long>(nullable: false)
+                columns: table => new {
+                    ChangeId = table.Column<long>(nullable: false),
+                    SubscriptionId = table.Column<Guid>(nullable: false)
                 },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_SubscriptionChanges", x => x.SubscriptionId);
+                constraints: table => {
+                    // The composite key allows a change to be queued once per subscription;
+                    // inserting the same pair twice violates the key.
+                    table.PrimaryKey("PK_SubscriptionChanges", x => new { x.ChangeId, x.SubscriptionId });
+                    // Cascades from both sides mean a row disappears when either its change or its
+                    // subscription is deleted, so pruning history also clears pending deliveries.
+                    table.ForeignKey(
+                        name: "FK_SubscriptionChanges_Changes_ChangeId",
+                        column: x => x.ChangeId,
+                        principalTable: "Changes",
+                        principalColumn: "ChangeId",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_SubscriptionChanges_Subscriptions_SubscriptionId",
+                        column: x => x.SubscriptionId,
+                        principalTable: "Subscriptions",
+                        principalColumn: "SubscriptionId",
+                        onDelete: ReferentialAction.Cascade);
                 });
 
+            // Deleting a subscription removes its filters through the cascade below, so filters
+            // never outlive their subscription.
             migrationBuilder.CreateTable(
                 name: "SubscriptionFilters",
-                columns: table => new
-                {
+                columns: table => new {
                     SubscriptionFilterId = table.Column<Guid>(nullable: false),
+                    Resource = table.Column<int>(nullable: false),
+                    Event = table.Column<int>(nullable: false),
                     SubscriptionId = table.Column<Guid>(nullable: false),
-                    FilterType = table.Column<int>(nullable: false),
-                    FilterOperand = table.Column<int>(nullable: false),
-                    FilterMatch = table.Column<string>(nullable: true)
+                    KeyPathPatterns = table.Column<string>(nullable: true)
                 },
-                constraints: table =>
-                {
+                constraints: table => {
                     table.PrimaryKey("PK_SubscriptionFilters", x => x.SubscriptionFilterId);
                     table.ForeignKey(
                         name: "FK_SubscriptionFilters_Subscriptions_SubscriptionId",
@@ -177,23 +191,23 @@ namespace XREService.Migrations
                 columns: table => new
                 {
                     JobId = table.Column<Guid>(nullable: false),
-                    ReportName = table.Column<string>(nullable: false),
-                    ProgressPercentage = table.Column<int>(nullable: false, defaultValue: 500),
-                    ProgressMessage = table.Column<int>(nullable: false, defaultValue: 1),
-                    FilesProcessed = table.Column<int>(nullable: false),
-                    FilesNotProcessed = table.Column<int>(nullable: false),
+                    JobName = table.Column<string>(nullable: false),
+                    Priority = table.Column<int>(nullable: false, defaultValue: 500),
+                    State = table.Column<int>(nullable: false, defaultValue: 1),
+                    Progress_Numerator = table.Column<int>(nullable: false),
+                    Progress_Denominator = table.Column<int>(nullable: false),
                     SourceLocationId = table.Column<long>(nullable: false),
-                    Media = table.Column<string>(nullable: true),
-                    JobType = table.Column<int>(nullable: true),
-                    AppVersion = table.Column<string>(nullable: true),
-                    WizardVersion = table.Column<string>(nullable: true),
-                    OutputDir = table.Column<string>(nullable: true),
-                    StartTime = table.Column<DateTime>(nullable: true),
-                    RunTime = table.Column<DateTime>(nullable: true),
-                    EndTime = table.Column<DateTime>(nullable: true),
-                    AddTime = table.Column<DateTime>(nullable: true),
+                    RenderedResult = table.Column<string>(nullable: true),
+                    RenderedHresult = table.Column<int>(nullable: true),
+                    Comment = table.Column<string>(nullable: true),
+                    SendBy = table.Column<string>(nullable: true),
+                    ProcessBy = table.Column<string>(nullable: true),
+                    CreationTimeUtc = table.Column<DateTime>(nullable: true),
+                    StartTimeUtc = table.Column<DateTime>(nullable: true),
+                    EndTimeUtc = table.Column<DateTime>(nullable: true),
+                    LastUpdateTimeUtc = table.Column<DateTime>(nullable: true),
                     ExportInfoId = table.Column<Guid>(nullable: true),
-                    Osinfo = table.Column<string>(nullable: true)
+                    AttributesJson = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -211,19 +225,19 @@ namespace XREService.Migrations
                 columns: table => new
                 {
                     JobId = table.Column<Guid>(nullable: false),
-                    FullName = table.Column<string>(nullable: true),
-                    Result = table.Column<int>(nullable: true),
-                    FileType = table.Column<int>(nullable: false),
-                    FrameCount = table.Column<int>(nullable: false),
-                    Preview = table.Column<bool>(nullable: true),
-                    ColorSpace = table.Column<string>(nullable: true),
-                    FrameRate = table.Column<string>(nullable: true),
-                    FrameSize = table.Column<string>(nullable: true),
-                    PixelFormat = table.Column<string>(nullable: true),
-                    Codec = table.Column<string>(nullable: true),
-                    Duration = table.Column<string>(nullable: true),
-                    Logs = table.Column<string>(nullable: true),
-                    OutputFiles = table.Column<string>(nullable: true)
+                    ExporterName = table.Column<string>(nullable: true),
+                    Duration = table.Column<int>(nullable: true),
+                    FrameRate_Numerator = table.Column<int>(nullable: false),
+                    FrameRate_Denominator = table.Column<int>(nullable: false),
+                    DropFrameFlag = table.Column<bool>(nullable: true),
+                    ProjectName = table.Column<string>(nullable: true),
+                    SequenceName = table.Column<string>(nullable: true),
+                    UserProfileName = table.Column<string>(nullable: true),
+                    WindowsUserName = table.Column<string>(nullable: true),
+                    ComputerName = table.Column<string>(nullable: true),
+                    IpAddress = table.Column<string>(nullable: true),
+                    ApplicationVersion = table.Column<string>(nullable: true),
+                    ProjectFileSerializeVersion = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -242,9 +256,9 @@ namespace XREService.Migrations
                 {
                     LocationId = table.Column<long>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
-                    FolderPath = table.Column<string>(nullable: false),
-                    ItemPath = table.Column<string>(nullable: false),
-                    FolderUrl = table.Column<string>(nullable: false),
+                    OriginalPath = table.Column<string>(nullable: false),
+                    DisplayPath = table.Column<string>(nullable: false),
+                    LocationType = table.Column<string>(nullable: false),
                     JobId = table.Column<Guid>(nullable: true)
                 },
                 constraints: table =>
@@ -265,9 +279,9 @@ namespace XREService.Migrations
                     LogId = table.Column<long>(nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
                     JobId = table.Column<Guid>(nullable: false),
-                    TimeStamp = table.Column<DateTime>(nullable: true),
-                    LogType = table.Column<int>(nullable: false, defaultValue: 1),
-                    MessageText = table.Column<string>(nullable: true)
+                    DateTime = table.Column<DateTime>(nullable: true),
+                    Category = table.Column<int>(nullable: false, defaultValue: 1),
+                    Content = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
                 {
@@ -305,12 +319,12 @@ namespace XREService.Migrations
                 {
                     WatchInfoId = table.Column<Guid>(nullable: false),
                     WatchInfoName = table.Column<string>(nullable: false),
-                    Active = table.Column<bool>(nullable: false),
+                    Enabled = table.Column<bool>(nullable: false),
                     WatchFolderLocationId = table.Column<long>(nullable: true),
                     OutputFolderLocationId = table.Column<long>(nullable: true),
-                    Recursive = table.Column<bool>(nullable: false),
-                    UseSubscription = table.Column<bool>(nullable: false),
-                    CredentialsRequired = table.Column<bool>(nullable: false),
+                    WatchSubFolders = table.Column<bool>(nullable: false),
+                    DuplicateHierarchy = table.Column<bool>(nullable: false),
+                    OnlyGrowing = table.Column<bool>(nullable: false),
                     ExportInfoId = table.Column<Guid>(nullable: true)
                 },
                 constraints: table =>

@@ -587,6 +587,8 @@ namespace XREService.Migrations
                                 .HasForeignKey("XREService.Models.Fraction", "DetailJobId")
                                 .OnDelete(DeleteBehavior.Cascade);
                         });
+
+                    b.Navigation("FrameRate").IsRequired();
                 });
 
             modelBuilder.Entity("XREService.Models.ExportInfo", b =>
@@ -638,6 +640,8 @@ namespace XREService.Migrations
                                 .HasForeignKey("XREService.Models.Fraction", "JobId")
                                 .OnDelete(DeleteBehavior.Cascade);
                         });
+
+                    b.Navigation("Progress").IsRequired();
                 });
 
             modelBuilder.Entity("XREService.Models.Log", b =>

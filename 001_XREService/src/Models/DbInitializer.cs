@@ -11,8 +11,8 @@ namespace XREService.Models
 	    public static void Initialize(XREServiceContext context)
 	    {
 		    context.Database.Migrate();
-		    context.Database.ExecuteSqlCommand("PRAGMA journal_mode = WAL;");
-		    context.Database.ExecuteSqlCommand("PRAGMA synchronous = NORMAL;");
+		    context.Database.ExecuteSqlRaw("PRAGMA journal_mode = WAL;");
+		    context.Database.ExecuteSqlRaw("PRAGMA synchronous = NORMAL;");
 	    }
     }
 }

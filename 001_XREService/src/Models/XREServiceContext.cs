@@ -125,11 +125,11 @@ namespace XREService.Models
 					List<ResourceType> changeTypes = null;
 					// Owned types report their owner here; the key path is rebuilt from the
 					// owner's name and navigation, e.g. "/WatchInfo/ExportInfo".
-					if (entry.Metadata.DefiningEntityType != null)
+					if (entry.Metadata.FindOwnership() != null)
 					{
 						// Removes the namespace prefix, so the owner must live in
 						// XREService.Models for the name to match.
-						entityName = entry.Metadata.DefiningEntityType.Name.Substring("XREService.Models."
+						entityName = entry.Metadata.FindOwnership().PrincipalEntityType.Name.Substring("XREService.Models."
 							.Length);
 						parsed = EnumParse(entityName);
 						if (parsed.HasValue)
@@ -138,11 +138,11 @@ namespace XREService.Models
 							{
 								parsed.Value
 							};
-							propName = $"/{entry.Metadata.DefiningNavigationName}";
+							propName = $"/{entry.Metadata.FindOwnership().PrincipalToDependent.Name}";
 						}
 						else
 						{
-							propName = $"/{entityName}/{entry.Metadata.DefiningNavigationName}";
+							propName = $"/{entityName}/{entry.Metadata.FindOwnership().PrincipalToDependent.Name}";
 							_dictChangeType.TryGetValue(propName, out changeTypes);
 						}
 					}
@@ -271,11 +271,11 @@ namespace XREService.Models
 							// Reports only non-shadow, non-temporary properties whose current
 							// value differs from the original, null included.
 							var properties = entry.Properties
-								.Where(x => !x.IsTemporary && !x.Metadata.IsShadowProperty &&
+								.Where(x => !x.IsTemporary && !x.Metadata.IsShadowProperty() &&
 								            ((((MemberEntry) x).CurrentValue == null && x.OriginalValue != null) ||
 								             (((MemberEntry) x).CurrentValue != null &&
-								              !((MemberEntry) x).CurrentValue
-									              .Equals(x.OriginalValue))))
+								              !x.Metadata.GetValueComparer()
+									              .Equals(((MemberEntry) x).CurrentValue, x.OriginalValue))))
 								.Select(x => new
 								{
 									KeyPath = $"{propName}/{x.Metadata.Name}",
@@ -341,8 +341,33 @@ namespace XREService.Models
 			{
 				// Drops exact duplicates, such as one change reached through two paths, before
 				// queuing the rows.
-				await Changes.AddRangeAsync(changes.Distinct(_subscriptionChangeEqualityComparer).ToArray()).ConfigureAwait(false);
+				var newChanges = changes.Distinct(_subscriptionChangeEqualityComparer).ToArray();
+				await Changes.AddRangeAsync(newChanges).ConfigureAwait(false);
+
+				// Links each new change to every subscription with a filter that matches it, in
+				// the same save.
+				var subscriptions = await Subscriptions.Include(x => x.Filters).AsNoTracking().ToListAsync();
+				var links = newChanges
+					.SelectMany(change => subscriptions
+						.Where(subscription => subscription.Filters.Any(filter => IsMatch(filter, change)))
+						.Select(subscription => (subscriptionId: subscription.SubscriptionId, change)))
+					.Distinct((IEqualityComparer<(Guid subscriptionId, Change change)>)_subscriptionChangeEqualityComparer)
+					.Select(x => new SubscriptionChange { SubscriptionId = x.subscriptionId, Change = x.change });
+				await SubscriptionChanges.AddRangeAsync(links).ConfigureAwait(false);
 			}
+		}
+
+		/// <summary>
+		/// A filter matches a change when its resource and event are Any or the change's, and it
+		/// has no key path patterns or one of them globs the change's key path (none for an add or
+		/// a remove).
+		/// </summary>
+		private static bool IsMatch(SubscriptionFilter filter, Change change)
+		{
+			return (filter.Resource == ResourceType.Any || filter.Resource == change.Resource)
+				&& (filter.Event == ChangeEvent.Any || filter.Event == change.Event)
+				&& (filter.KeyPathPatterns == null || filter.KeyPathPatterns.Count == 0
+					|| filter.KeyPathPatterns.Any(pattern => (change.KeyPath ?? "").Globbing(pattern)));
 		}
 
 		/// <summary>
@@ -410,6 +435,143 @@ namespace XREService.Models
 		/// </summary>
 		private static readonly ConcurrentDictionary<string, List<ResourceType>> _dictChangeType =
 			new ConcurrentDictionary<string, List<ResourceType>>();
+
+		/// <summary>
+		/// The model that Migrations/XREServiceContextModelSnapshot.cs describes.
+		/// </summary>
+		protected override void OnModelCreating(ModelBuilder modelBuilder)
+		{
+			modelBuilder.Entity<Change>(b =>
+			{
+				b.HasKey(x => x.ChangeId);
+				b.HasIndex(x => x.DataTime);
+				b.HasIndex(x => x.Event);
+				b.HasIndex(x => x.Resource);
+			});
+
+			modelBuilder.Entity<Config>(b =>
+			{
+				b.HasOne(x => x.WatchSetting).WithOne().HasForeignKey<WatchSetting>(x => x.ConfigId);
+				b.HasData(new Config { ConfigId = 1, DaysKeepHistory = 30, ProjectFolderPath = "" });
+			});
+
+			modelBuilder.Entity<WatchSetting>(b =>
+			{
+				b.HasKey(x => x.ConfigId);
+				b.Property(x => x.DetectionRules).HasConversion(
+					x => JsonConvert.SerializeObject(x), x => JsonConvert.DeserializeObject<HashSet<DetectionRule>>(x),
+					JsonArrayComparer<ISet<DetectionRule>, DetectionRule>(x => new HashSet<DetectionRule>(x)));
+				b.HasData(new WatchSetting
+				{
+					ConfigId = 1,
+					DetectionRules = new HashSet<DetectionRule> { DetectionRule.AddedFile, DetectionRule.ModifiedFile },
+					ExistingFileRule = ExistingFileRule.DoNothing,
+					NameRule = NameRule.SourceFileNameAndDateTime,
+					PostConversionRule = PostConversionRule.MoveSourceFile,
+					SameNameRule = SameNameRule.AddIncrementedNumber
+				});
+			});
+
+			modelBuilder.Entity<Location>(b =>
+			{
+				b.HasDiscriminator<string>("LocationType")
+					.HasValue<Location>("Location")
+					.HasValue<Source>("Source")
+					.HasValue<Destination>("Destination")
+					.HasValue<ClosedCaptionFile>("ClosedCaptionFile");
+				b.HasOne(x => x.Credential).WithOne().HasForeignKey<Credential>(x => x.LocationId);
+			});
+
+			modelBuilder.Entity<Credential>().HasKey(x => x.LocationId);
+
+			modelBuilder.Entity<Detail>(b =>
+			{
+				b.HasKey(x => x.JobId);
+				b.OwnsOne(x => x.FrameRate);
+				b.Navigation(x => x.FrameRate).IsRequired();
+			});
+
+			modelBuilder.Entity<Job>(b =>
+			{
+				b.Property(x => x.Priority).HasDefaultValue(Priority.Normal);
+				b.Property(x => x.State).HasDefaultValue(State.Waiting);
+				b.Property(x => x.CreationTimeUtc).ValueGeneratedOnAdd().HasValueGenerator<UtcDateTimeValueGenerator>();
+				b.Property(x => x.LastUpdateTimeUtc).ValueGeneratedOnAdd().HasValueGenerator<UtcDateTimeValueGenerator>();
+				b.Property<string>("_attributes").HasColumnName("AttributesJson");
+				b.OwnsOne(x => x.Progress);
+				b.Navigation(x => x.Progress).IsRequired();
+				b.HasOne(x => x.Detail).WithOne().HasForeignKey<Detail>(x => x.JobId);
+				b.HasOne(x => x.ExportInfo).WithMany().OnDelete(DeleteBehavior.Restrict);
+				b.HasMany(x => x.Destinations).WithOne().HasForeignKey("JobId").OnDelete(DeleteBehavior.Cascade);
+				b.HasIndex(x => x.CreationTimeUtc);
+				b.HasIndex(x => x.EndTimeUtc);
+				b.HasIndex(x => x.LastUpdateTimeUtc);
+				b.HasIndex(x => x.Priority);
+				b.HasIndex(x => x.StartTimeUtc);
+				b.HasIndex(x => x.State);
+			});
+
+			modelBuilder.Entity<Log>(b =>
+			{
+				b.Property(x => x.Category).HasDefaultValue(LogCategory.Success);
+				b.Property(x => x.DateTime).ValueGeneratedOnAdd().HasValueGenerator<UtcDateTimeValueGenerator>();
+			});
+
+			modelBuilder.Entity<ExportPreset>(b =>
+			{
+				b.HasIndex(x => x.ExportPresetName).IsUnique();
+				b.Property(x => x.FileExtentions).HasConversion(
+					x => JsonConvert.SerializeObject(x), x => JsonConvert.DeserializeObject<List<string>>(x),
+					JsonArrayComparer<ICollection<string>, string>(x => x.ToList()));
+			});
+
+			modelBuilder.Entity<ProjectTemplate>(b =>
+			{
+				b.HasIndex(x => x.ProjectTemplateName).IsUnique();
+				b.HasMany(x => x.ExportInfos).WithOne().HasForeignKey(x => x.ProjectTemplateId).OnDelete(DeleteBehavior.Cascade);
+			});
+
+			modelBuilder.Entity<WatchInfo>(b =>
+			{
+				b.HasIndex(x => x.WatchInfoName).IsUnique();
+				b.HasOne(x => x.ExportInfo).WithOne().HasForeignKey<WatchInfo>("ExportInfoId").OnDelete(DeleteBehavior.Restrict);
+			});
+
+			modelBuilder.Entity<SubscriptionFilter>().Property(x => x.KeyPathPatterns).HasConversion(
+				x => JsonConvert.SerializeObject(x), x => JsonConvert.DeserializeObject<List<string>>(x),
+				JsonArrayComparer<ICollection<string>, string>(x => x.ToList()));
+
+			modelBuilder.Entity<SubscriptionChange>().HasKey(x => new { x.ChangeId, x.SubscriptionId });
+
+			modelBuilder.Entity<UnhandledFile>(b =>
+			{
+				b.Property(x => x.WatchFolder).IsRequired();
+				b.Property(x => x.FileName).IsRequired();
+				b.HasIndex(x => new { x.WatchFolder, x.FileName }).IsUnique();
+			});
+
+			modelBuilder.Entity<UnhandledJob>(b =>
+			{
+				b.HasOne<WatchInfo>().WithMany().HasForeignKey(x => x.WatchInfoId);
+				b.HasOne(x => x.UnhandledJobDetail).WithOne().HasForeignKey<UnhandledJobDetail>(x => x.UnhandledJobId);
+				b.HasIndex(x => new { x.UnhandledFileId, x.WatchInfoId }).IsUnique();
+			});
+
+			modelBuilder.Entity<UnhandledJobDetail>().HasKey(x => x.UnhandledJobId);
+		}
+
+		/// <summary>
+		/// Compares the collections stored as JSON arrays by their elements, so that changes made
+		/// in place are saved too.
+		/// </summary>
+		private static ValueComparer<TCollection> JsonArrayComparer<TCollection, TElement>(Func<IEnumerable<TElement>, TCollection> copy)
+			where TCollection : class, IEnumerable<TElement>
+		{
+			return new ValueComparer<TCollection>(
+				(x, y) => x == null ? y == null : y != null && x.SequenceEqual(y),
+				x => x == null ? 0 : x.Aggregate(0, (hash, element) => HashCode.Combine(hash, element)),
+				x => x == null ? null : copy(x));
+		}
 
 		public DbSet<Job> Jobs { get; set; }
 		public DbSet<Detail> Details { get; set; }

@@ -140,6 +140,48 @@ namespace XREService.Watch
 
 		}
 
+		public async Task<CXREUnhandledFileJobInfo> FindJobInfo_Internal(string watchedFolder, string file_name, Guid WatchFolderSettingId)
+		{
+			using (_logger.BeginScope("FindJobInfo"))
+			using (var scope = _serviceProvider.CreateScope())
+			{
+				try
+				{
+					if (_xreWatch == null)
+					{
+						_xreWatch = _xreWatchProvider.CreateXREWatch();
+					}
+
+					var context = scope.ServiceProvider.GetRequiredService<XREServiceContext>();
+					var query_result = await context.UnhandledFiles
+						.Include(x => x.UnhandledFileJobs)
+						.ThenInclude(x => x.UnhandledJobDetail)
+						.Where(x => x.WatchFolder == watchedFolder)
+						.Where(x => x.FileName == file_name)
+						.ToListAsync();
+					if (query_result.Count() <= 0) throw new ArgumentException();
+					var job = query_result.First<UnhandledFile>().UnhandledFileJobs.FirstOrDefault(x => x.WatchInfoId == WatchFolderSettingId);
+					if (job == null) throw new ArgumentException();
+
+					var info = _xreWatch.CreateUnhandledFileJobInfo();
+					var watchInfoId = job.WatchInfoId;
+					info.set_WatchInfoId(ref watchInfoId);
+					info.CreationResult = job.CreateResult ?? 0;
+					info.CreationMessage = job.CreateMessage;
+					var jobId = job.UnhandledJobDetail?.JobId ?? Guid.Empty;
+					info.set_JobId(ref jobId);
+					info.JobResult = job.UnhandledJobDetail?.Result ?? 0;
+					info.JobMessage = job.UnhandledJobDetail?.ResultMessage;
+					return info;
+				}
+				catch (Exception ex)
+				{
+					_logger.LogError(ex, $"Failed: FindJobInfo({watchedFolder}, {file_name}, {WatchFolderSettingId})");
+					throw ex;
+				}
+			}
+		}
+
 		public async Task UpdateFileInfo_Internal(string watchedFolder, CXREUnhandledFileInfo pFileInfo)
 		{
 			using (_logger.BeginScope("UpdateFileInfo"))
@@ -226,7 +268,7 @@ namespace XREService.Watch
 
 					var job = new UnhandledJob()
 					{
-						WatchInfoId = pJobInfo.WatchInfoId,
+						WatchInfoId = pJobInfo.get_WatchInfoId(),
 						CreateResult = pJobInfo.CreationResult,
 						CreateMessage = pJobInfo.CreationMessage,
 						UnhandledFileId = file.UnhandledFileId,
@@ -237,7 +279,7 @@ namespace XREService.Watch
 					if (job.CreateResult == 0)
 					{
 						job.UnhandledJobDetail = new UnhandledJobDetail();
-						job.UnhandledJobDetail.JobId = pJobInfo.JobId;
+						job.UnhandledJobDetail.JobId = pJobInfo.get_JobId();
 						try
 						{
 							job.UnhandledJobDetail.Result = pJobInfo.JobResult;
@@ -282,19 +324,19 @@ namespace XREService.Watch
 					// Single throws InvalidOperationException when the file has no job, or more
 					// than one job, for this WatchInfoId. The first catch below logs that case as
 					// "not found".
-					var job = file.UnhandledFileJobs.Where(x => x.WatchInfoId == pJobInfo.WatchInfoId).Single();
+					var job = file.UnhandledFileJobs.Where(x => x.WatchInfoId == pJobInfo.get_WatchInfoId()).Single();
 
 
 					job.CreateResult = pJobInfo.CreationResult;
 					job.CreateMessage = pJobInfo.CreationMessage;
 					// The detail is only touched for a created job that carries a non-empty JobId.
 					// An empty Guid leaves any existing detail unchanged.
-					if (job.CreateResult == 0 && pJobInfo.JobId != Guid.Empty)
+					if (job.CreateResult == 0 && pJobInfo.get_JobId() != Guid.Empty)
 					{
 						try
 						{
 							var job_detal = job.UnhandledJobDetail;
-							job_detal.JobId = pJobInfo.JobId;
+							job_detal.JobId = pJobInfo.get_JobId();
 							job_detal.Result = pJobInfo.JobResult;
 							job_detal.ResultMessage = pJobInfo.JobMessage;
 						}

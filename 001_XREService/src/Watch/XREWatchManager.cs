@@ -593,9 +593,9 @@ namespace XREService.Watch
                     State x = (State)prop.CurrentValue;
                     switch (x)
                     {
-                        case State.Success:
-                        case State.Failed:
-                        case State.Refused:
+                        case State.Finished:
+                        case State.Error:
+                        case State.Cancelled:
                             Queue.QueueBackgroundWorkItem(cancelToken =>
                             {
                                 return UpdateJob(job);
@@ -697,7 +697,7 @@ namespace XREService.Watch
                                 var id = watchInfoId.Value;
                                 // An existing entry is updated in place. Otherwise a new one is
                                 // added. Either way the whole settings object is written back.
-                                if (settings.TryGetWatchInfo(ref id, ref tmp))
+                                if (settings.TryGetWatchInfo(ref id, out tmp))
                                 {
                                     if (!watchInfo.Enabled)
                                     {
