@@ -66,7 +66,7 @@ namespace XREService.Tests
             var request = new HttpRequestMessage(method, uri);
             if (body != null)
             {
-                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, contentType);
+                request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), Encoding.UTF8, contentType);
             }
             var response = await Client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
