@@ -70,7 +70,7 @@ namespace XREService.Tests
             }
             var response = await Client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
-            return (response.StatusCode, text.Length == 0 ? null : text.StartsWith("<") ? text : JToken.Parse(text));
+            return (response.StatusCode, text.Length == 0 ? null : JToken.Parse(text));
         }
 
         /// <summary>Waits until a log line holds the text, as the background work writes it.</summary>
