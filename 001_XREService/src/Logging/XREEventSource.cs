@@ -17,11 +17,11 @@ namespace XREService.Logging
         public class Keywords
         {
             /// <summary>
-            /// Keywords use the high bits so Log and Diagnostic events can be enabled separately by
-            /// a listener.
+            /// Keywords use the low bits, below those that EventSource keeps for channels and
+            /// sessions, so Log and Diagnostic events can be enabled separately by a listener.
             /// </summary>
-            public const EventKeywords Log = (EventKeywords)0x4000000000000000L;
-            public const EventKeywords Diagnostic = (EventKeywords)0x2000000000000000L;
+            public const EventKeywords Log = (EventKeywords)0x1L;
+            public const EventKeywords Diagnostic = (EventKeywords)0x2L;
         }
 
         public class Channel
@@ -153,6 +153,9 @@ namespace XREService.Logging
         private readonly XREEventSource _eventSource;
         private readonly object _lock = new object();
         private readonly System.Collections.Generic.List<string> _scopes = new System.Collections.Generic.List<string>();
+        // Each async flow has its own copy of the chain, so concurrent requests neither see nor
+        // drop each other's scopes.
+        private readonly System.Threading.AsyncLocal<System.Collections.Generic.List<string>> _flowScopes = new System.Threading.AsyncLocal<System.Collections.Generic.List<string>>();
 
         public IDisposable BeginScope<TState>(TState state)
         {
@@ -163,7 +166,7 @@ namespace XREService.Logging
             {
                 lock (_lock)
                 {
-                    _scopes.Add(value);
+                    _flowScopes.Value = new System.Collections.Generic.List<string>(_flowScopes.Value ?? _scopes) { value };
                 }
                 return new ScopeDisposable(EndScope);
             }
@@ -174,9 +177,9 @@ namespace XREService.Logging
         {
             lock (_lock)
             {
-                // Removes the last entry, so scopes must be disposed in reverse order of opening
-                // or the wrong name is dropped.
-                _scopes.RemoveAt(this._scopes.Count - 1);
+                // Drops the last entry of this flow's chain, so scopes must be disposed in reverse
+                // order of opening or the wrong name is dropped.
+                _flowScopes.Value = _flowScopes.Value.GetRange(0, _flowScopes.Value.Count - 1);
             }
         }
 
@@ -199,7 +202,7 @@ namespace XREService.Logging
             {
                 // The scope list is copied into the string under the lock so a concurrent
                 // BeginScope or EndScope cannot change it mid-join.
-                str += string.Join(" => ", _scopes) + ":\n";
+                str += string.Join(" => ", _flowScopes.Value ?? _scopes) + ":\n";
             }
             str += formatter(state, exception);
 
