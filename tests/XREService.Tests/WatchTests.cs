@@ -37,13 +37,14 @@ namespace XREService.Tests
             var host = new TestHost(context =>
             {
                 context.ExportPresets.Add(preset);
-                context.WatchInfos.AddRange(NewWatchInfo("outer", "/media/in", true, preset), NewWatchInfo("inner", "/media/in/sub", false, preset));
+                context.WatchInfos.AddRange(NewWatchInfo("outer", "/media/in", true, preset), NewWatchInfo("inner", "/media/in/sub", false, preset), NewWatchInfo("sibling", "/media/input", false, preset));
             });
             var started = host.WaitForLog("Start watching following folder(s).");
             host.Dispose();
 
             Assert.Contains("\"Folder\": \"/media/in\"", started);
             Assert.DoesNotContain("/media/in/sub", started);
+            Assert.Contains("\"Folder\": \"/media/input\"", started);
             host.WaitForLog("XREWatchService is stopping.");
         }
 
@@ -116,8 +117,21 @@ namespace XREService.Tests
                 var foundJob = files.FindJobInfo("/watch", "a.mxf", ref watchInfoId);
                 Assert.Equal((watchInfoId, jobId, 0, "done"), (foundJob.get_WatchInfoId(), foundJob.get_JobId(), foundJob.JobResult, foundJob.JobMessage));
 
+                // A second file's job for the same setting, first added with a failed creation.
+                var other = engine.CreateUnhandledFileInfo();
+                other.Name = "b.mxf";
+                files.AddFileInfo("/watch", other);
+                var failed = engine.CreateUnhandledFileJobInfo();
+                failed.set_WatchInfoId(ref watchInfoId);
+                failed.CreationResult = 1;
+                files.AddJobInfo("/watch", "b.mxf", failed);
+                failed.CreationResult = 0;
+                failed.set_JobId(ref jobId);
+                files.UpdateJobInfo("/watch", "b.mxf", failed);
+
                 files.RemoveJobInfo("/watch", "a.mxf", ref watchInfoId);
                 Assert.Throws<AggregateException>(() => files.FindJobInfo("/watch", "a.mxf", ref watchInfoId));
+                Assert.Equal(jobId, files.FindJobInfo("/watch", "b.mxf", ref watchInfoId).get_JobId());
                 files.RemoveFileInfo("/watch", "a.mxf");
                 Assert.Throws<AggregateException>(() => files.FindFileInfo("/watch", "a.mxf"));
                 Assert.Throws<AggregateException>(() => files.RemoveFileInfo("/watch", "a.mxf"));

@@ -335,7 +335,8 @@ namespace XREService.Watch
 					{
 						try
 						{
-							var job_detal = job.UnhandledJobDetail;
+							// A job first added with a failed creation has no detail yet.
+							var job_detal = job.UnhandledJobDetail ?? (job.UnhandledJobDetail = new UnhandledJobDetail());
 							job_detal.JobId = pJobInfo.get_JobId();
 							job_detal.Result = pJobInfo.JobResult;
 							job_detal.ResultMessage = pJobInfo.JobMessage;
@@ -369,12 +370,13 @@ namespace XREService.Watch
 				var context = scope.ServiceProvider.GetRequiredService<XREServiceContext>();
 				try
 				{
-					// The job is selected by WatchInfoId alone, across all files. SingleAsync
+					// The job is selected by WatchInfoId among the jobs of this file. SingleAsync
 					// throws InvalidOperationException on zero or several matches, and that
 					// exception is logged as "not found".
 					var job = await context.UnhandledJobs
 						.Include(x => x.UnhandledJobDetail)
 						 .Where(x => x.WatchInfoId == watchinfoid)
+						 .Where(x => context.UnhandledFiles.Any(f => f.UnhandledFileId == x.UnhandledFileId && f.WatchFolder == watchedFolder && f.FileName == file_name))
 						 .SingleAsync();
 					context.UnhandledJobs.Remove(job);
 					await context.SaveChangesAsync();

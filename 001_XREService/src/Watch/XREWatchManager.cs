@@ -111,10 +111,9 @@ namespace XREService.Watch
                     return;
                 }
 
-                // Declared async over an Action, so each call runs unawaited. Rules for one file
-                // may overlap and share the scoped DbContext. Exceptions past the try blocks are
-                // not observed by the caller.
-                Action<WatchInfo, string, string> makeJob = async (info, strWatchFolder, strNewFile) =>
+                // Returns its task, and each call is awaited, so the rules for one file run one
+                // after another on the scoped DbContext while the scope is still alive.
+                Func<WatchInfo, string, string, Task> makeJob = async (info, strWatchFolder, strNewFile) =>
                 {
                     // Picks the separator style from the output folder's display path: more '/'
                     // than '\' means a URL-style target, so paths are joined with '/' and local
@@ -385,14 +384,14 @@ namespace XREService.Watch
                         var szWatchFolder_ = watchInfo.WatchFolder.OriginalPath;
                         var szNewFile_ = src2.Substring(watchFolderPath.Length);
 
-                        makeJob(watchInfo, szWatchFolder_, szNewFile_);
+                        await makeJob(watchInfo, szWatchFolder_, szNewFile_);
                     }
                     else
                     {
                         var szWatchFolder_ = szWatchFolder;
                         var szNewFile_ = szNewFile;
 
-                        makeJob(watchInfo, szWatchFolder_, szNewFile_);
+                        await makeJob(watchInfo, szWatchFolder_, szNewFile_);
                     }
                 }
             }
@@ -937,13 +936,14 @@ namespace XREService.Watch
                 {
                     var context = scope.ServiceProvider.GetRequiredService<XREServiceContext>();
 
-                    // True when lhs is already covered by rhs. A recursive rhs covers any folder
-                    // under its path prefix. A non-recursive rhs covers only a non-recursive lhs
+                    // True when lhs is already covered by rhs. A recursive rhs covers its folder
+                    // and any folder under it, compared on separator-terminated paths so "/a"
+                    // does not cover "/ab". A non-recursive rhs covers only a non-recursive lhs
                     // on the same path, ignoring case.
                     Func<WatchInfo, WatchInfo, bool> isGroup = (lhs, rhs) =>
                     {
                         return rhs.WatchSubFolders
-                        ? (String.Compare(lhs.WatchFolder.OriginalPath, 0, rhs.WatchFolder.OriginalPath, 0, rhs.WatchFolder.OriginalPath.Length, true) == 0)
+                        ? (String.Compare(PathAddBackslash(lhs.WatchFolder.OriginalPath), 0, PathAddBackslash(rhs.WatchFolder.OriginalPath), 0, PathAddBackslash(rhs.WatchFolder.OriginalPath).Length, true) == 0)
                         : !lhs.WatchSubFolders
                         ? (String.Compare(lhs.WatchFolder.OriginalPath, rhs.WatchFolder.OriginalPath, true) == 0)
                         : false;
