@@ -18,10 +18,6 @@ using Xunit;
 using XREService.Logging;
 using XREService.Models;
 
-// XREServiceContext fills its shared key-path map on its first construction, which the program
-// does alone before it starts; hosts started in parallel would race on it.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace XREService.Tests
 {
     /// <summary>

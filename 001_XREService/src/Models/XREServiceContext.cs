@@ -376,33 +376,38 @@ namespace XREService.Models
 		/// </summary>
 		private void MakeDictChangeType()
 		{
-			if (!_dictChangeType.IsEmpty)
+			// Filled under a lock, so a context made at the same time waits for the whole map
+			// instead of filling it twice or reading it half filled.
+			lock (_dictChangeType)
 			{
-				return;
-			}
-
-			var types = new List<(ResourceType type, Type t)>
-			{
-				(ResourceType.Config, typeof(Config)),
-				(ResourceType.Job, typeof(Job)),
-				(ResourceType.WatchInfo, typeof(WatchInfo)),
-				(ResourceType.ExportPreset, typeof(ExportPreset)),
-				(ResourceType.ProjectTemplate, typeof(ProjectTemplate)),
-			};
-
-			foreach (var tuple in types)
-			{
-				var list = ListUpKeyPath("", tuple.t).ToList();
-				foreach (var p in list)
+				if (!_dictChangeType.IsEmpty)
 				{
-					_dictChangeType.TryAdd(p, new List<ResourceType>());
-					_dictChangeType[p].Add(tuple.type);
+					return;
 				}
-			}
+
+				var types = new List<(ResourceType type, Type t)>
+				{
+					(ResourceType.Config, typeof(Config)),
+					(ResourceType.Job, typeof(Job)),
+					(ResourceType.WatchInfo, typeof(WatchInfo)),
+					(ResourceType.ExportPreset, typeof(ExportPreset)),
+					(ResourceType.ProjectTemplate, typeof(ProjectTemplate)),
+				};
+
+				foreach (var tuple in types)
+				{
+					var list = ListUpKeyPath("", tuple.t).ToList();
+					foreach (var p in list)
+					{
+						_dictChangeType.TryAdd(p, new List<ResourceType>());
+						_dictChangeType[p].Add(tuple.type);
+					}
+				}
 			
-			// Logs have a Guid key of their own, but are reported against the job they belong to.
-			_dictChangeType.TryAdd("/Log", new List<ResourceType>());
-			_dictChangeType["/Log"].Add(ResourceType.Job);
+				// Logs have a Guid key of their own, but are reported against the job they belong to.
+				_dictChangeType.TryAdd("/Log", new List<ResourceType>());
+				_dictChangeType["/Log"].Add(ResourceType.Job);
+			}
 		}
 
 		/// <summary>
