@@ -7,6 +7,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 using XREService.Models;
@@ -37,8 +39,9 @@ namespace XREService.Tests
 
         /// <summary>
         /// Column types and delete actions are set aside: the raw SQL of two migrations writes Guid
-        /// columns as BLOB and one foreign key with ON DELETE CASCADE, and the old InitialCreate
-        /// writes RESTRICT where this EF Core writes NO ACTION.
+        /// columns as BLOB and the caption file's foreign key with ON DELETE SET NULL, and the old
+        /// InitialCreate writes RESTRICT where this EF Core writes NO ACTION. Deleting a caption
+        /// file's location keeps the job detail that named it.
         /// </summary>
         [Fact]
         public void MigrationsGiveTheSchemaOfTheModel()
@@ -58,6 +61,21 @@ namespace XREService.Tests
                 }
 
                 Assert.Equal(Schema(created), Schema(migrated));
+
+                using (var context = NewContext(migrated))
+                {
+                    context.Jobs.Add(new Job { JobName = "j", Source = new Source { OriginalPath = "/in/a.mxf", DisplayPath = "a.mxf" }, Detail = new Detail { ClosedCaptionFile = new ClosedCaptionFile { OriginalPath = "/in/a.scc", DisplayPath = "a.scc" } } });
+                    context.SaveChanges();
+                }
+                using (var context = NewContext(migrated))
+                {
+                    context.Locations.Remove(context.Locations.OfType<ClosedCaptionFile>().Single());
+                    context.SaveChanges();
+                }
+                using (var context = NewContext(migrated))
+                {
+                    Assert.Null(context.Details.Include(x => x.ClosedCaptionFile).Single().ClosedCaptionFile);
+                }
             }
             finally
             {
@@ -66,6 +84,23 @@ namespace XREService.Tests
                 {
                     File.Delete(file);
                 }
+            }
+        }
+
+        /// <summary>The model of every migration keeps all kinds of location in the one table, as its SQL does.</summary>
+        [Fact]
+        public void EveryMigrationsModelKeepsTheLocationKindsInLocations()
+        {
+            using (var context = NewContext(":memory:"))
+            {
+                var migrations = context.GetService<IMigrationsAssembly>();
+                var tables = migrations.Migrations.Values
+                    .Select(type => migrations.CreateMigration(type, context.Database.ProviderName).TargetModel)
+                    .SelectMany(model => model.GetEntityTypes().Where(x => x.BaseType?.Name == "XREService.Models.Location"))
+                    .Select(x => x.GetTableName())
+                    .Distinct();
+
+                Assert.Equal(new[] { "Locations" }, tables);
             }
         }
 

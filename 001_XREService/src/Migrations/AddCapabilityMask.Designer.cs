@@ -430,7 +430,7 @@ namespace XREService.Migrations
 					b.HasBaseType("XREService.Models.Location");
 
 
-					b.ToTable("ClosedCaptionFile");
+					b.ToTable("Locations");
 
 					b.HasDiscriminator().HasValue("ClosedCaptionFile");
 				});
@@ -443,7 +443,7 @@ namespace XREService.Migrations
 
 					b.HasIndex("JobId");
 
-					b.ToTable("Destination");
+					b.ToTable("Locations");
 
 					b.HasDiscriminator().HasValue("Destination");
 				});
@@ -453,7 +453,7 @@ namespace XREService.Migrations
 					b.HasBaseType("XREService.Models.Location");
 
 
-					b.ToTable("Source");
+					b.ToTable("Locations");
 
 					b.HasDiscriminator().HasValue("Source");
 				});

@@ -128,6 +128,11 @@ namespace XREService.Migrations
 			// Make sure we recreated the contents of the table correctly
 			migrationBuilder.Sql( @"PRAGMA foreign_key_check", suppressTransaction: true );
 
+			// The rebuilt tables have lost the indexes of the old ones.
+			migrationBuilder.CreateIndex( name: "IX_ExportInfos_ExportPresetId", table: "ExportInfos", column: "ExportPresetId" );
+			migrationBuilder.CreateIndex( name: "IX_ExportInfos_ProjectTemplateId", table: "ExportInfos", column: "ProjectTemplateId" );
+			migrationBuilder.CreateIndex( name: "IX_ExportPresets_ExportPresetName", table: "ExportPresets", column: "ExportPresetName", unique: true );
+
 		}
 	}
 }

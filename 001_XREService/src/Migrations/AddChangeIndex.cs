@@ -440,7 +440,7 @@ namespace XREService.Migrations {
 
                 // Destination shares the base Locations table through the discriminator; its own
                 // JobId column links it to a job.
-                b.ToTable("Destination");
+                b.ToTable("Locations");
 
                 b.HasDiscriminator().HasValue("Destination");
             });
@@ -448,7 +448,7 @@ namespace XREService.Migrations {
             modelBuilder.Entity("XREService.Models.Source", b => {
                 b.HasBaseType("XREService.Models.Location");
 
-                b.ToTable("Source");
+                b.ToTable("Locations");
 
                 b.HasDiscriminator().HasValue("Source");
             });

@@ -39,7 +39,7 @@ namespace XREService.Migrations
                                     ProjectFileSerializeVersion TEXT NULL,
                                     ClosedCaptionFileLocationId INTEGER NULL,
                                     CONSTRAINT FK_Details_Jobs_JobId FOREIGN KEY(JobId) REFERENCES Jobs(JobId) ON DELETE CASCADE,
-                                    CONSTRAINT FK_Details_Locations_ClosedCaptionFileLocationId FOREIGN KEY (ClosedCaptionFileLocationId) REFERENCES Locations (LocationId) ON DELETE CASCADE
+                                    CONSTRAINT FK_Details_Locations_ClosedCaptionFileLocationId FOREIGN KEY (ClosedCaptionFileLocationId) REFERENCES Locations (LocationId) ON DELETE SET NULL
                                 );");
 
             // Move old details to new table
@@ -547,7 +547,7 @@ namespace XREService.Migrations
                     b.HasBaseType("XREService.Models.Location");
 
 
-                    b.ToTable("ClosedCaptionFile");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("ClosedCaptionFile");
                 });
@@ -560,7 +560,7 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    b.ToTable("Destination");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -570,7 +570,7 @@ namespace XREService.Migrations
                     b.HasBaseType("XREService.Models.Location");
 
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });
@@ -585,9 +585,9 @@ namespace XREService.Migrations
 
             modelBuilder.Entity("XREService.Models.Detail", b =>
                 {
-                    // The model sets no delete behaviour here, but the table SQL in Up declares ON
-                    // DELETE CASCADE. The database therefore removes a detail when its caption
-                    // location is deleted.
+                    // The model sets no delete behaviour here, so EF clears the link of a tracked
+                    // detail; the table SQL in Up declares ON DELETE SET NULL, so the database
+                    // clears it too when the caption location is deleted.
                     b.HasOne("XREService.Models.ClosedCaptionFile", "ClosedCaptionFile")
                         .WithMany()
                         .HasForeignKey("ClosedCaptionFileLocationId");

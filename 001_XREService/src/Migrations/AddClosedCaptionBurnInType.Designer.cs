@@ -424,7 +424,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("ClosedCaptionFile");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("ClosedCaptionFile");
                 });
@@ -437,7 +437,7 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    b.ToTable("Destination");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -446,7 +446,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });

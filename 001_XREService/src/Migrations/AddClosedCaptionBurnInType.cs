@@ -66,6 +66,17 @@ namespace XREService.Migrations {
             // does not undo the rename.
             migrationBuilder.Sql("PRAGMA foreign_key_check", true);
 
+            // The rebuilt table has lost the indexes of the old one.
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ExportPresetId",
+                table: "ExportInfos",
+                column: "ExportPresetId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ProjectTemplateId",
+                table: "ExportInfos",
+                column: "ProjectTemplateId");
+
         }
     }
 }

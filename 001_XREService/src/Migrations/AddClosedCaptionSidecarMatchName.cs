@@ -91,6 +91,17 @@ namespace XREService.Migrations
             // reports any rows whose references no longer resolve after the rebuild. It does not
             // undo anything itself.
             migrationBuilder.Sql("PRAGMA foreign_key_check", true);
+
+            // The rebuilt table has lost the indexes of the old one.
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ExportPresetId",
+                table: "ExportInfos",
+                column: "ExportPresetId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ProjectTemplateId",
+                table: "ExportInfos",
+                column: "ProjectTemplateId");
         }
 
         /// <summary>
@@ -519,7 +530,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("ClosedCaptionFile");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("ClosedCaptionFile");
                 });
@@ -532,7 +543,7 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    b.ToTable("Destination");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -541,7 +552,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });

@@ -427,7 +427,7 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    b.ToTable("Destination");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -436,7 +436,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });

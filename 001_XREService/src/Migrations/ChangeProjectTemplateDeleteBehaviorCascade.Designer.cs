@@ -521,7 +521,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("ClosedCaptionFile");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("ClosedCaptionFile");
                 });
@@ -534,7 +534,7 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    b.ToTable("Destination");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -543,7 +543,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });

@@ -505,9 +505,8 @@ namespace XREService.Migrations
 
                     b.HasIndex("JobId");
 
-                    // ToTable repeats the derived type name here, but under the discriminator
-                    // mapping above the rows live in Locations.
-                    b.ToTable("Destination");
+                    // Under the discriminator mapping above, the rows live in Locations.
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Destination");
                 });
@@ -516,7 +515,7 @@ namespace XREService.Migrations
                 {
                     b.HasBaseType("XREService.Models.Location");
 
-                    b.ToTable("Source");
+                    b.ToTable("Locations");
 
                     b.HasDiscriminator().HasValue("Source");
                 });
