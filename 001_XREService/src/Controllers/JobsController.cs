@@ -263,13 +263,14 @@ namespace XREService.Controllers
                 try
                 {
                     var file = job.Source.OriginalPath;
+                    _context.Jobs.Remove(job);
+                    await _context.SaveChangesAsync();
+
+                    // The folder goes only once the job's removal is saved.
                     if (FileDeleter.CheckChildFolder(config.ProjectFolderPath, file))
                     {
                         FileDeleter.DeleteParentFolderOfFile(_sysioop, file);
                     }
-
-                    _context.Jobs.Remove(job);
-                    await _context.SaveChangesAsync();
 
                     transaction.Commit();
                 }

@@ -99,7 +99,7 @@ namespace XREService.Controllers
                 }
                 else
                 {
-                    ModelState.AddModelError("ExtendSubscription", ex.InnerException.Message);
+                    ModelState.AddModelError("ExtendSubscription", (ex.InnerException ?? ex).Message);
                     return BadRequest(ModelState);
                 }
             }

@@ -149,9 +149,8 @@ namespace XREService.Controllers
 				if (!await _repository.EntryExistsAsync(id))
 					return NotFound();
 
-				// InnerException is read without a null check and must be non-null for the message
-				// to be reported.
-				ModelState.AddModelError("PutWatchInfo", ex.InnerException.Message);
+				// The inner exception's message when there is one, else the exception's own.
+				ModelState.AddModelError("PutWatchInfo", (ex.InnerException ?? ex).Message);
 				return BadRequest(ModelState);
 			}
 

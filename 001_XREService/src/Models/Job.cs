@@ -40,7 +40,7 @@ namespace XREService.Models
         return JsonConvert.DeserializeObject<JObject>(string.IsNullOrEmpty(_attributes) ? "{}" : _attributes);
       }
       set {
-        _attributes = value.ToString(Formatting.None);
+        _attributes = value?.ToString(Formatting.None);
       }
     }
   }
