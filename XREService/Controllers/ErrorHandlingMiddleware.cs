@@ -81,10 +81,10 @@ namespace XREService.Controllers
           status = System.Net.HttpStatusCode.BadRequest;
         }
       }
-      var Response = JsonConvert.SerializeObject(ExceptionToObject(exception));
+      var response = JsonConvert.SerializeObject(ExceptionToObject(exception));
       context.Response.ContentType = "application/json";
       context.Response.StatusCode = (int)status;
-      return context.Response.WriteAsync(Response);
+      return context.Response.WriteAsync(response);
     }
   }
 }

@@ -207,7 +207,7 @@ namespace XREService.Controllers
             {
                 if (_xreWatchProvider == null || !await _xreWatchProvider.PingAsync())
                 {
-                    return StatusCode(405);  // Method Not Allowed
+                    return StatusCode(StatusCodes.Status405MethodNotAllowed);
                 }
                 var preset = await _context.ExportPresets.FindAsync(job.ExportInfo.ExportPresetId);
                 if (preset != null)

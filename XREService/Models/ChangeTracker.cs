@@ -37,7 +37,6 @@ namespace XREService.Models
                 var propertyEntry = e.Entry.Properties.FirstOrDefault(x => x.Metadata.Name == nameof(Job.State));
                 if(null != propertyEntry)
                 {
-                    var context = (XREServiceContext)e.Entry.Context;
                     var job = (Job)propertyEntry.EntityEntry.Entity;
                     var originalState = (State)propertyEntry.OriginalValue;
                     var currentState = (State)propertyEntry.CurrentValue;

@@ -171,7 +171,7 @@ namespace XREService.Models
 					// entities get Guid.Empty.
 					var id = entry.Properties.Where(x => x.Metadata.IsKey()).Select(x =>
 						x.Metadata.ClrType == typeof(Guid)
-							? (Guid) ((MemberEntry) x).CurrentValue
+							? (Guid) x.CurrentValue
 							: Guid.Empty).FirstOrDefault();
 					// Config is int-keyed, so it keeps an empty id, which is stored as null on
 					// updates; a Log is filed under its job instead.
@@ -237,15 +237,15 @@ namespace XREService.Models
 								switch (entry.State)
 								{
 									case EntityState.Modified:
-										int index = jobLogs.FindIndex(x => x.LogId == log.LogId);
-										jobLogs[index] = log;
+										int modifiedIndex = jobLogs.FindIndex(x => x.LogId == log.LogId);
+										jobLogs[modifiedIndex] = log;
 										break;
 									case EntityState.Added:
 										jobLogs.Add(log);
 										break;
 									case EntityState.Deleted:
-										int index1 = jobLogs.FindIndex(x => x.LogId == log.LogId);
-										jobLogs.RemoveAt(index1);
+										int deletedIndex = jobLogs.FindIndex(x => x.LogId == log.LogId);
+										jobLogs.RemoveAt(deletedIndex);
 										break;
 								}
 
@@ -272,14 +272,14 @@ namespace XREService.Models
 							// value differs from the original, null included.
 							var properties = entry.Properties
 								.Where(x => !x.IsTemporary && !x.Metadata.IsShadowProperty() &&
-								            ((((MemberEntry) x).CurrentValue == null && x.OriginalValue != null) ||
-								             (((MemberEntry) x).CurrentValue != null &&
+								            ((x.CurrentValue == null && x.OriginalValue != null) ||
+								             (x.CurrentValue != null &&
 								              !x.Metadata.GetValueComparer()
-									              .Equals(((MemberEntry) x).CurrentValue, x.OriginalValue))))
+									              .Equals(x.CurrentValue, x.OriginalValue))))
 								.Select(x => new
 								{
 									KeyPath = $"{propName}/{x.Metadata.Name}",
-									Value = JsonConvert.SerializeObject(((MemberEntry) x).CurrentValue, Formatting.None, _jsonSettings)
+									Value = JsonConvert.SerializeObject(x.CurrentValue, Formatting.None, _jsonSettings)
 								})
 								.Where(x => x.KeyPath != "/LastUpdateTimeUtc");
 							

@@ -44,18 +44,18 @@ namespace XREService.Services
             using (_logger.BeginScope(nameof(CheckEndJob))) {
                 using (var serviceScope = _provider.CreateScope()) {
                     var services = serviceScope.ServiceProvider;
-                    var contextLock = services.GetRequiredService<XREServiceContext>();
-                    var config = contextLock.Config.SingleOrDefault();
+                    var context = services.GetRequiredService<XREServiceContext>();
+                    var config = context.Config.SingleOrDefault();
                     if(config != null) {
                         var jobsLogger = services.GetRequiredService<ILogger<JobsController>>();
-                        var jobsController = new JobsController(contextLock, jobsLogger, null, null);
+                        var jobsController = new JobsController(context, jobsLogger, null, null);
                         // The extra day keeps a job for at least one full day past
                         // DaysKeepHistory. With DaysKeepHistory = 7, a job that ended 7.5 days ago
                         // is kept and one that ended 8.5 days ago is removed.
-                        DateTime sweepDateTime = DateTime.UtcNow - TimeSpan.FromDays((double)(config.DaysKeepHistory + 1)) ;   // give a little allowance
+                        DateTime sweepDateTime = DateTime.UtcNow - TimeSpan.FromDays(config.DaysKeepHistory + 1) ;   // give a little allowance
                         // EndTimeUtc is used when set, otherwise LastUpdateTimeUtc. Only terminal
                         // states (Finished, Cancelled, Error) are ever deleted.
-                        var datas = contextLock.Jobs
+                        var datas = context.Jobs
                             .Where(x => (x.EndTimeUtc != null) ? (x.EndTimeUtc < sweepDateTime): (x.LastUpdateTimeUtc < sweepDateTime))
                             .Where(x => (x.State == State.Finished) || (x.State == State.Cancelled) || (x.State == State.Error))
                             .ToArray();
@@ -85,15 +85,15 @@ namespace XREService.Services
             using (_logger.BeginScope(nameof(ObservedJob))) {
                 using (var serviceScope = _provider.CreateScope()) {
                     var services = serviceScope.ServiceProvider;
-                    var contextLock = services.GetRequiredService<XREServiceContext>();
-                    var config = contextLock.Config.SingleOrDefault();
+                    var context = services.GetRequiredService<XREServiceContext>();
+                    var config = context.Config.SingleOrDefault();
                     if (config != null) {
                         var jobsLogger = services.GetRequiredService<ILogger<JobsController>>();
-                        var jobsController = new JobsController(contextLock, jobsLogger, null, null);
+                        var jobsController = new JobsController(context, jobsLogger, null, null);
                         // A running job whose LastUpdateTimeUtc is more than two minutes old is
                         // treated as stalled. This matches the two-minute period of this sweep.
                         DateTime updateDateTime = DateTime.UtcNow - TimeSpan.FromMinutes(2);    // give a little allowance
-                        var datas = contextLock.Jobs
+                        var datas = context.Jobs
                             .Where(x => (x.LastUpdateTimeUtc != null) ? (x.LastUpdateTimeUtc < updateDateTime) : false)
                             .Where(x => (x.State == State.InProgress) || (x.State == State.Loading) || (x.State == State.Pause))
                             .ToArray();
@@ -110,7 +110,7 @@ namespace XREService.Services
                         }
                         // This is called even when nothing matched. With no tracked changes it
                         // writes nothing.
-                        contextLock.SaveChanges();
+                        context.SaveChanges();
                     }
                 }
             }
@@ -121,20 +121,20 @@ namespace XREService.Services
             using (_logger.BeginScope(nameof(SubscriptionGC))) {
                 using(var serviceScope = _provider.CreateScope()) {
                     var services = serviceScope.ServiceProvider;
-                    var contextLock = services.GetRequiredService<XREServiceContext>();
+                    var context = services.GetRequiredService<XREServiceContext>();
                     var now = DateTime.UtcNow;
                     // Expiry is compared with UtcNow, so Expiry is expected to hold UTC.
-                    var pendings = contextLock.Subscriptions.Where(x => x.Expiry < now);
+                    var pendings = context.Subscriptions.Where(x => x.Expiry < now);
                     var subscriptions = pendings.ToArray();
                     // Returning before BeginTransaction means an empty sweep never opens a
                     // transaction.
                     if(subscriptions.Length == 0) {
                         return;
                     }
-                    using(var transaction = contextLock.Database.BeginTransaction()) {
+                    using(var transaction = context.Database.BeginTransaction()) {
                         try {
-                            contextLock.Subscriptions.RemoveRange(subscriptions);
-                            contextLock.SaveChanges();
+                            context.Subscriptions.RemoveRange(subscriptions);
+                            context.SaveChanges();
                             // The success log is written only after Commit. If the save fails, the
                             // catch logs the whole entity list instead, and the transaction is
                             // rolled back when it is disposed.
@@ -162,14 +162,14 @@ namespace XREService.Services
             using (_logger.BeginScope(nameof(ChangeGC))) {
                 using (var serviceScope = _provider.CreateScope()) {
                     var services = serviceScope.ServiceProvider;
-                    var contextLock = services.GetRequiredService<XREServiceContext>();
+                    var context = services.GetRequiredService<XREServiceContext>();
                     // The transaction is opened before the query, so the early return below still
                     // disposes it, without a commit.
-                    using (var transaction = contextLock.Database.BeginTransaction()) {
+                    using (var transaction = context.Database.BeginTransaction()) {
                         // Change records older than one hour are removed. This matches the hourly
                         // run period, so each record lives between one and about two hours.
-                        var before1Hour = DateTime.UtcNow - TimeSpan.FromHours((double)1);
-                        var targets = contextLock.Changes
+                        var before1Hour = DateTime.UtcNow - TimeSpan.FromHours(1);
+                        var targets = context.Changes
                             .Where(c => c.DataTime < before1Hour)
                             .OrderBy(c => c.ChangeId);
                         var changes = targets.ToArray();
@@ -178,8 +178,8 @@ namespace XREService.Services
                             return;
                         }
                         try {
-                            contextLock.Changes.RemoveRange(changes);
-                            contextLock.SaveChanges();
+                            context.Changes.RemoveRange(changes);
+                            context.SaveChanges();
                             transaction.Commit();
                             var objectForSerial = new Dictionary<string, object>(){
                                 {"These will be deleted in the expired Change delete process.", numChanges }

@@ -52,8 +52,7 @@ namespace XREService.Watch
 		/// </summary>
 		private DateTime FILETIME2DateTime(_FILETIME ftime)
 		{
-			long raw = 0;
-			raw = (long)ftime.dwHighDateTime;
+			long raw = ftime.dwHighDateTime;
 			raw <<= 32;
 			raw += ftime.dwLowDateTime;
 			return DateTime.FromFileTimeUtc(raw);
@@ -336,10 +335,10 @@ namespace XREService.Watch
 						try
 						{
 							// A job first added with a failed creation has no detail yet.
-							var job_detal = job.UnhandledJobDetail ?? (job.UnhandledJobDetail = new UnhandledJobDetail());
-							job_detal.JobId = pJobInfo.get_JobId();
-							job_detal.Result = pJobInfo.JobResult;
-							job_detal.ResultMessage = pJobInfo.JobMessage;
+							var jobDetail = job.UnhandledJobDetail ?? (job.UnhandledJobDetail = new UnhandledJobDetail());
+							jobDetail.JobId = pJobInfo.get_JobId();
+							jobDetail.Result = pJobInfo.JobResult;
+							jobDetail.ResultMessage = pJobInfo.JobMessage;
 						}
 						catch (Exception ex)
 						{

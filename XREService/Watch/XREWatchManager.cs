@@ -50,12 +50,6 @@ namespace XREService.Watch
             });
         }
 
-        [Flags]
-        enum CtsPlugInStaticCaps
-        {
-            CtsPlugInStaticExporterCapsNecessaryOpenSetup = 0x2000,
-        }
-
         async Task _OnWatchFolderAddedAsync(string szWatchFolder, string szNewFile, Guid? optWatchFolderSettingId)
         {
             _logger.LogInformation($"OnWatchFolderAdded(WatchFolder:{szWatchFolder}, NewFile:{szNewFile}, optWatchFolderSettingId:{optWatchFolderSettingId})");
@@ -118,7 +112,7 @@ namespace XREService.Watch
                     // Picks the separator style from the output folder's display path: more '/'
                     // than '\' means a URL-style target, so paths are joined with '/' and local
                     // file-existence checks are skipped.
-                    var bDelimiter_slash1 = Convert.ToBoolean(info.OutputFolder.DisplayPath.Count(ch => ch == '/') > info.OutputFolder.DisplayPath.Count(ch => ch == '\\'));
+                    var bDelimiterSlash = info.OutputFolder.DisplayPath.Count(ch => ch == '/') > info.OutputFolder.DisplayPath.Count(ch => ch == '\\');
                     Func<bool, string, string, string> fnMakeUrl =  (bDelimiter_slash, Url1, Url2) =>
                     {
                         string sRet;
@@ -152,8 +146,8 @@ namespace XREService.Watch
                         return sRet;
                     };
 
-                    var tmp_OriginalPath = fnMakeUrl(bDelimiter_slash1, info.OutputFolder.OriginalPath, info.DuplicateHierarchy ? strNewFile : System.IO.Path.GetFileName(strNewFile));
-                    var tmp_DisplayPath = fnMakeUrl(bDelimiter_slash1, info.OutputFolder.DisplayPath, info.DuplicateHierarchy ? strNewFile : System.IO.Path.GetFileName(strNewFile));
+                    var tmp_OriginalPath = fnMakeUrl(bDelimiterSlash, info.OutputFolder.OriginalPath, info.DuplicateHierarchy ? strNewFile : System.IO.Path.GetFileName(strNewFile));
+                    var tmp_DisplayPath = fnMakeUrl(bDelimiterSlash, info.OutputFolder.DisplayPath, info.DuplicateHierarchy ? strNewFile : System.IO.Path.GetFileName(strNewFile));
 
                     var projectTemplate = info.ExportInfo.ProjectTemplateId != null ? (await context.ProjectTemplates.FindAsync(info.ExportInfo.ProjectTemplateId)) : null;
                     string strProjectTemplatePath = projectTemplate?.ProjectTemplatePath;
@@ -172,13 +166,13 @@ namespace XREService.Watch
                     // Exporters with the open-setup capability writing to a URL-style target get
                     // no extension. Path.ChangeExtension with null strips any extension the source
                     // name had.
-                    if (Convert.ToBoolean(exportPreset.StaticCapability & (int)CtsPlugInStaticCaps.CtsPlugInStaticExporterCapsNecessaryOpenSetup) && bDelimiter_slash1)
+                    if (Convert.ToBoolean(exportPreset.StaticCapability & (int)CtsPlugInStaticCaps.CtsPlugInStaticExporterCapsNecessaryOpenSetup) && bDelimiterSlash)
                     {
                         tmp_Extension = null;
                         {
                             var dic = new Dictionary<string, object>()
                             {
-                                { "Do not set extension.", new { exportPreset.StaticCapability, bDelimiter_slash1 } },
+                                { "Do not set extension.", new { exportPreset.StaticCapability, bDelimiterSlash } },
                             };
                             string log = JsonConvert.SerializeObject(dic, Formatting.Indented);
                             _logger.LogInformation(log);
@@ -211,7 +205,7 @@ namespace XREService.Watch
                                 }
                                 szTemp += szTime;
 
-                                var dst_OriginalPath = fnMakeUrl(bDelimiter_slash1, fnGetPath(bDelimiter_slash1, tmp_OriginalPath), szTemp + Path.GetExtension(tmp_OriginalPath));
+                                var dst_OriginalPath = fnMakeUrl(bDelimiterSlash, fnGetPath(bDelimiterSlash, tmp_OriginalPath), szTemp + Path.GetExtension(tmp_OriginalPath));
 
                                 tmp_OriginalPath = dst_OriginalPath;
                             }
@@ -234,7 +228,7 @@ namespace XREService.Watch
                         {
                             // A file on disk counts as a clash only for local paths. URL-style
                             // destinations are checked against active jobs alone.
-                            bExists = !bDelimiter_slash1 && System.IO.File.Exists(tmp_ShortName);
+                            bExists = !bDelimiterSlash && System.IO.File.Exists(tmp_ShortName);
                         }
 
                         if (bExists)
@@ -254,7 +248,7 @@ namespace XREService.Watch
                                     var newFileName = Path.GetFileNameWithoutExtension(tmp_OriginalPath);
                                     var ext = Path.GetExtension(tmp_OriginalPath);
 
-                                    var dst_OriginalPath = fnMakeUrl(bDelimiter_slash1, fnGetPath(bDelimiter_slash1, src_OriginalPath), newFileName + $"_{i:d3}" + ext);
+                                    var dst_OriginalPath = fnMakeUrl(bDelimiterSlash, fnGetPath(bDelimiterSlash, src_OriginalPath), newFileName + $"_{i:d3}" + ext);
 
                                     tmp_ShortName = dst_OriginalPath;
 
@@ -272,7 +266,7 @@ namespace XREService.Watch
                     // Display path keeps its own folder but takes the final file name chosen for
                     // the original path, so both agree after naming and numbering.
                     tmp_OriginalPath = tmp_ShortName;
-                    tmp_DisplayPath = fnMakeUrl(bDelimiter_slash1, fnGetPath(bDelimiter_slash1, tmp_DisplayPath), Path.GetFileName(tmp_OriginalPath));
+                    tmp_DisplayPath = fnMakeUrl(bDelimiterSlash, fnGetPath(bDelimiterSlash, tmp_DisplayPath), Path.GetFileName(tmp_OriginalPath));
 
                     Job job = new Job
                     {
@@ -306,12 +300,12 @@ namespace XREService.Watch
 
                         // Assumes PostJob returns CreatedAtActionResult. Any other result throws
                         // and is reported as a failed add, with hr taken from the exception.
-                        var job2 = ((CreatedAtActionResult)postJob.Result).Value as Job;
-                        job_JobId = job2.JobId;
+                        var postedJob = ((CreatedAtActionResult)postJob.Result).Value as Job;
+                        job_JobId = postedJob.JobId;
 
                         var dic = new Dictionary<string, object>()
                         {
-                            { "Queuing rendering job for added file to watched folder was succeeded.", new { NewFile=szNewFile, WatchFolder=strWatchFolder, WatchInfoName=info.WatchInfoName, WatchInfoId=info.WatchInfoId, job2.JobId } },
+                            { "Queuing rendering job for added file to watched folder was succeeded.", new { NewFile=szNewFile, WatchFolder=strWatchFolder, WatchInfoName=info.WatchInfoName, WatchInfoId=info.WatchInfoId, postedJob.JobId } },
                         };
                         string log = JsonConvert.SerializeObject(dic, Formatting.Indented);
                         _logger.LogInformation(log);
@@ -381,17 +375,11 @@ namespace XREService.Watch
                     // output.
                     if (String.Compare(src2, 0, watchFolderPath, 0, watchFolderPath.Length, true) == 0)
                     {
-                        var szWatchFolder_ = watchInfo.WatchFolder.OriginalPath;
-                        var szNewFile_ = src2.Substring(watchFolderPath.Length);
-
-                        await makeJob(watchInfo, szWatchFolder_, szNewFile_);
+                        await makeJob(watchInfo, watchInfo.WatchFolder.OriginalPath, src2.Substring(watchFolderPath.Length));
                     }
                     else
                     {
-                        var szWatchFolder_ = szWatchFolder;
-                        var szNewFile_ = szNewFile;
-
-                        await makeJob(watchInfo, szWatchFolder_, szNewFile_);
+                        await makeJob(watchInfo, szWatchFolder, szNewFile);
                     }
                 }
             }
@@ -684,7 +672,7 @@ namespace XREService.Watch
                     Guid? watchInfoId = IsReferencedWatchInfoSetting(e.Entry.Metadata.Name, watchInfos, e.Entry.CurrentValues);
                     if (watchInfoId != null)
                     {
-                        CXREServiceWatchFolderInfo tmp = default;
+                        CXREServiceWatchFolderInfo existingInfo = default;
                         WatchInfo watchInfo = context.WatchInfos.FirstOrDefault(x => x.WatchInfoId == watchInfoId.Value);
                         if (watchInfo != null)
                         {
@@ -696,20 +684,20 @@ namespace XREService.Watch
                                 var id = watchInfoId.Value;
                                 // An existing entry is updated in place. Otherwise a new one is
                                 // added. Either way the whole settings object is written back.
-                                if (settings.TryGetWatchInfo(ref id, out tmp))
+                                if (settings.TryGetWatchInfo(ref id, out existingInfo))
                                 {
                                     if (!watchInfo.Enabled)
                                     {
                                         bStart = false;
                                     }
-                                    tmp.DuplicateHierarchy = watchInfo.DuplicateHierarchy;
-                                    tmp.Enabled = watchInfo.Enabled;
-                                    tmp.ExporterObjectIdentifier = watchInfo.ExportInfo;
-                                    tmp.WatchFolderPath = watchInfo.WatchFolder.OriginalPath;
-                                    tmp.OutputFolderPath = watchInfo.OutputFolder.OriginalPath;
-                                    tmp.WatchSubFolders = watchInfo.WatchSubFolders;
-                                    tmp.OnlyGrowing = watchInfo.OnlyGrowing;
-                                    dic["Updated following watching folder setting."] = tmp;
+                                    existingInfo.DuplicateHierarchy = watchInfo.DuplicateHierarchy;
+                                    existingInfo.Enabled = watchInfo.Enabled;
+                                    existingInfo.ExporterObjectIdentifier = watchInfo.ExportInfo;
+                                    existingInfo.WatchFolderPath = watchInfo.WatchFolder.OriginalPath;
+                                    existingInfo.OutputFolderPath = watchInfo.OutputFolder.OriginalPath;
+                                    existingInfo.WatchSubFolders = watchInfo.WatchSubFolders;
+                                    existingInfo.OnlyGrowing = watchInfo.OnlyGrowing;
+                                    dic["Updated following watching folder setting."] = existingInfo;
                                 }
                                 else
                                 {
@@ -776,54 +764,53 @@ namespace XREService.Watch
 
                 // XRETranscoder上書保存ルール変更
                 var setting = await context.WatchSetting.SingleAsync();
-                var s = setting;
-                var setting2 = _xreWatch.CreateWatchFolderSettings();
+                var settings = _xreWatch.CreateWatchFolderSettings();
 
                 // Values with no case leave the setting object's default in place.
-                switch (s.PostConversionRule)
+                switch (setting.PostConversionRule)
                 {
                     case PostConversionRule.DeleteSourceFile:
-                        setting2.PostConversionRequest = _GtrWatchFolderPostConversionRule.kDeleteSource;
+                        settings.PostConversionRequest = _GtrWatchFolderPostConversionRule.kDeleteSource;
                         break;
                     case PostConversionRule.MoveSourceFile:
-                        setting2.PostConversionRequest = _GtrWatchFolderPostConversionRule.kMoveToMilestone;
+                        settings.PostConversionRequest = _GtrWatchFolderPostConversionRule.kMoveToMilestone;
                         break;
                     case PostConversionRule.None:
-                        setting2.PostConversionRequest = _GtrWatchFolderPostConversionRule.kNothing;
+                        settings.PostConversionRequest = _GtrWatchFolderPostConversionRule.kNothing;
                         break;
                 }
 
-                switch (s.SameNameRule)
+                switch (setting.SameNameRule)
                 {
                     case SameNameRule.Overwrite:
-                        setting2.SameNameRule = _GtrWatchFolderSameNameRule.kOverwrite;
+                        settings.SameNameRule = _GtrWatchFolderSameNameRule.kOverwrite;
                         break;
                     case SameNameRule.AddIncrementedNumber:
-                        setting2.SameNameRule = _GtrWatchFolderSameNameRule.kAddIncrementedNumber;
+                        settings.SameNameRule = _GtrWatchFolderSameNameRule.kAddIncrementedNumber;
                         break;
                 }
-                switch (s.NameRule)
+                switch (setting.NameRule)
                 {
                     case NameRule.DateTime:
-                        setting2.NameRule = _GtrWatchFolderNameRule.kDateTime_ContinuousNumber;
+                        settings.NameRule = _GtrWatchFolderNameRule.kDateTime_ContinuousNumber;
                         break;
                     case NameRule.SourceFileName:
-                        setting2.NameRule = _GtrWatchFolderNameRule.kOriginalFileName;
+                        settings.NameRule = _GtrWatchFolderNameRule.kOriginalFileName;
                         break;
                     case NameRule.SourceFileNameAndDateTime:
-                        setting2.NameRule = _GtrWatchFolderNameRule.kFileNameAndDateTime_ContinuousNumber;
+                        settings.NameRule = _GtrWatchFolderNameRule.kFileNameAndDateTime_ContinuousNumber;
                         break;
                 }
-                switch (s.ExistingFileRule)
+                switch (setting.ExistingFileRule)
                 {
                     case ExistingFileRule.ConvertUntreatedAndFailedFile:
-                        setting2.ExistingFileRule = _GtrWatchFolderExistingFileRule.kConvertUntreatedAndFailedFiles;
+                        settings.ExistingFileRule = _GtrWatchFolderExistingFileRule.kConvertUntreatedAndFailedFiles;
                         break;
                     case ExistingFileRule.ConvertUntreatedFile:
-                        setting2.ExistingFileRule = _GtrWatchFolderExistingFileRule.kConvertUntreatedFiles;
+                        settings.ExistingFileRule = _GtrWatchFolderExistingFileRule.kConvertUntreatedFiles;
                         break;
                     case ExistingFileRule.DoNothing:
-                        setting2.ExistingFileRule = _GtrWatchFolderExistingFileRule.kDoNothing;
+                        settings.ExistingFileRule = _GtrWatchFolderExistingFileRule.kDoNothing;
                         break;
                 }
 
@@ -832,20 +819,20 @@ namespace XREService.Watch
 
                     foreach (var info in watchInfos)
                     {
-                        var setting3 = _xreWatch.CreateWatchFolderInfo();
+                        var folderInfo = _xreWatch.CreateWatchFolderInfo();
 
-                        setting3.WatchFolderSettingId = info.WatchInfoId;
-                        setting3.DuplicateHierarchy = info.DuplicateHierarchy;
-                        setting3.Enabled = info.Enabled;
-                        setting3.ExporterObjectIdentifier = info.ExportInfo;
-                        setting3.WatchFolderPath = info.WatchFolder.OriginalPath;
-                        setting3.OutputFolderPath = info.OutputFolder.OriginalPath;
-                        setting3.WatchSubFolders = info.WatchSubFolders;
-                        setting3.OnlyGrowing = info.OnlyGrowing;
-                        setting2.AddWatchInfo(setting3);
+                        folderInfo.WatchFolderSettingId = info.WatchInfoId;
+                        folderInfo.DuplicateHierarchy = info.DuplicateHierarchy;
+                        folderInfo.Enabled = info.Enabled;
+                        folderInfo.ExporterObjectIdentifier = info.ExportInfo;
+                        folderInfo.WatchFolderPath = info.WatchFolder.OriginalPath;
+                        folderInfo.OutputFolderPath = info.OutputFolder.OriginalPath;
+                        folderInfo.WatchSubFolders = info.WatchSubFolders;
+                        folderInfo.OnlyGrowing = info.OnlyGrowing;
+                        settings.AddWatchInfo(folderInfo);
                     }
 
-                    _xreWatch.SetWatchFolderSettings(setting2);
+                    _xreWatch.SetWatchFolderSettings(settings);
                 }
             }
             }
@@ -980,12 +967,12 @@ namespace XREService.Watch
                         }
                     }
 
-                    var tmp = new Dictionary<(string, bool), bool>();
+                    var isStarted = new Dictionary<(string, bool), bool>();
                     foreach (var watchInfo in watchInfos)
                     {
                         // Add throws on a duplicate key. The pruning above is expected to leave
                         // each (path, subfolder) pair only once.
-                        tmp.Add((watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders), false);
+                        isStarted.Add((watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders), false);
                     }
 
                     var stopped = new List<(string, bool)>();
@@ -1000,9 +987,9 @@ namespace XREService.Watch
 
                             // Started watches still wanted are marked done. The rest are stopped.
                             // Keys compare paths case-sensitively here, unlike isGroup.
-                            if (tmp.TryGetValue((szWatchFolder2, bIncludeSubfolder2), out var tmp2))
+                            if (isStarted.TryGetValue((szWatchFolder2, bIncludeSubfolder2), out _))
                             {
-                                tmp[(szWatchFolder2, bIncludeSubfolder2)] = true;
+                                isStarted[(szWatchFolder2, bIncludeSubfolder2)] = true;
                             }
                             else
                             {
@@ -1035,7 +1022,7 @@ namespace XREService.Watch
                         {
                             // Only pairs not already started are started. A failed start is logged
                             // and retried on the next update.
-                            if (tmp[(watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders)] == false)
+                            if (isStarted[(watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders)] == false)
                             {
                                 try
                                 {
@@ -1047,7 +1034,7 @@ namespace XREService.Watch
                                     _logger.LogError(ex, str);
                                     continue;
                                 }
-                                tmp[(watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders)] = true;
+                                isStarted[(watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders)] = true;
                                 start.Add((watchInfo.WatchFolder.OriginalPath, watchInfo.WatchSubFolders));
                             }
                         }
