@@ -44,10 +44,10 @@ namespace XREService.Watch
         internal static string _CXREServiceWatchFolderSettingsToJsonString(CXREServiceWatchFolderSettings _wfs)
         {
             var _Setting = (
-                        (int)((IXREServiceWatchFolderSettings)_wfs).PostConversionRequest,
-                        (int)((IXREServiceWatchFolderSettings)_wfs).SameNameRule,
-                        (int)((IXREServiceWatchFolderSettings)_wfs).NameRule,
-                        (int)((IXREServiceWatchFolderSettings)_wfs).ExistingFileRule
+                        (int)_wfs.PostConversionRequest,
+                        (int)_wfs.SameNameRule,
+                        (int)_wfs.NameRule,
+                        (int)_wfs.ExistingFileRule
                         );
             return JsonConvert.SerializeObject(_Setting);
         }
@@ -181,11 +181,11 @@ namespace XREService.Watch
             var unhandledFileInfo = new XREServiceUnhandledFileInfoMock();
             unhandledFileInfo.Name = "Dummy.mp4";
             unhandledFileInfo.size = 1000;
-            var dateTimeOffset = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             _FILETIME fileTime = default;
             // The 64-bit FILETIME is split into two 32-bit halves: the low half is truncated into
             // the low word and the high half is shifted down into the high word.
-            long hFT2 = dateTimeOffset.ToFileTimeUtc();
+            long hFT2 = now.ToFileTimeUtc();
             fileTime.dwLowDateTime = (uint)hFT2;
             fileTime.dwHighDateTime = (uint)(hFT2 >> 32);
             unhandledFileInfo.DateTimeModified = fileTime;
