@@ -1,672 +1,446 @@
 using System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using XREService.Models;
 
 namespace XREService.Migrations
 {
+    [DbContext(typeof(XREServiceContext))]
+    [Migration("20181023065025_InitialCreate")]
     public partial class InitialCreate : Migration
     {
-        /// <summary>
-        /// Reverts the initial schema. Dependents are dropped before the tables they reference, so
-        /// that SQLite foreign key checks do not reject a drop of a parent table that still has
-        /// referencing rows.
-        /// </summary>
-        protected override void Down(MigrationBuilder migrationBuilder)
+        protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Jobs and Locations reference each other: Jobs points at a Source location, and
-            // Destination rows point back at a Job. This key is removed first to break that cycle,
-            // so that Locations can be dropped before Jobs.
-            migrationBuilder.DropForeignKey(
+            migrationBuilder.CreateTable(
+                name: "Changes",
+                columns: table => new
+                {
+                    ChangeId = table.Column<long>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    Resource = table.Column<int>(nullable: false),
+                    Event = table.Column<int>(nullable: false),
+                    DataTime = table.Column<DateTime>(nullable: false),
+                    Id = table.Column<Guid>(nullable: true),
+                    KeyPath = table.Column<string>(nullable: true),
+                    Value = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Changes", x => x.ChangeId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Config",
+                columns: table => new
+                {
+                    ConfigId = table.Column<int>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    ProjectFolderPath = table.Column<string>(nullable: true),
+                    DaysKeepHistory = table.Column<int>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Config", x => x.ConfigId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ExportPresets",
+                columns: table => new
+                {
+                    ExportPresetId = table.Column<Guid>(nullable: false),
+                    ExportPresetName = table.Column<string>(nullable: false),
+                    ExportPresetVisibleName = table.Column<string>(nullable: false),
+                    Contents = table.Column<string>(nullable: false),
+                    StaticCapability = table.Column<int>(nullable: false),
+                    DynamicCapability = table.Column<int>(nullable: false),
+                    CustomFolderSelectionDialog = table.Column<bool>(nullable: false),
+                    FileExtentions = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ExportPresets", x => x.ExportPresetId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ProjectTemplates",
+                columns: table => new
+                {
+                    ProjectTemplateId = table.Column<Guid>(nullable: false),
+                    ProjectTemplateName = table.Column<string>(nullable: false),
+                    ProjectTemplatePath = table.Column<string>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ProjectTemplates", x => x.ProjectTemplateId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Subscriptions",
+                columns: table => new {
+                    SubscriptionId = table.Column<Guid>(nullable: false),
+                    Expiry = table.Column<DateTime>(nullable: true)
+                },
+                constraints: table => {
+                    table.PrimaryKey("PK_Subscriptions", x => x.SubscriptionId);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "WatchSetting",
+                columns: table => new
+                {
+                    ConfigId = table.Column<int>(nullable: false),
+                    ExistingFileRule = table.Column<int>(nullable: false),
+                    PostConversionRule = table.Column<int>(nullable: false),
+                    DetectionRules = table.Column<string>(nullable: true),
+                    NameRule = table.Column<int>(nullable: false),
+                    SameNameRule = table.Column<int>(nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WatchSetting", x => x.ConfigId);
+                    table.ForeignKey(
+                        name: "FK_WatchSetting_Config_ConfigId",
+                        column: x => x.ConfigId,
+                        principalTable: "Config",
+                        principalColumn: "ConfigId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "ExportInfos",
+                columns: table => new
+                {
+                    ExportInfoId = table.Column<Guid>(nullable: false),
+                    ExportPresetId = table.Column<Guid>(nullable: false),
+                    ProjectTemplateId = table.Column<Guid>(nullable: true),
+                    ExportTo16bit2ch = table.Column<bool>(nullable: false),
+                    DisplayTimecode = table.Column<bool>(nullable: false),
+                    ExportBetweenInOut = table.Column<bool>(nullable: false),
+                    ExportGrowing = table.Column<bool>(nullable: false),
+                    RestripeTimeCode = table.Column<bool>(nullable: false),
+                    StartTimeCode = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_ExportInfos", x => x.ExportInfoId);
+                    table.ForeignKey(
+                        name: "FK_ExportInfos_ExportPresets_ExportPresetId",
+                        column: x => x.ExportPresetId,
+                        principalTable: "ExportPresets",
+                        principalColumn: "ExportPresetId",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_ExportInfos_ProjectTemplates_ProjectTemplateId",
+                        column: x => x.ProjectTemplateId,
+                        principalTable: "ProjectTemplates",
+                        principalColumn: "ProjectTemplateId",
+                        onDelete: ReferentialAction.SetNull);
+                });
+
+            // Join table linking each change to every subscription that should receive it.
+            migrationBuilder.CreateTable(
+                name: "SubscriptionChanges",
+                columns: table => new {
+                    ChangeId = table.Column<long>(nullable: false),
+                    SubscriptionId = table.Column<Guid>(nullable: false)
+                },
+                constraints: table => {
+                    // The composite key allows a change to be queued once per subscription;
+                    // inserting the same pair twice violates the key.
+                    table.PrimaryKey("PK_SubscriptionChanges", x => new { x.ChangeId, x.SubscriptionId });
+                    // Cascades from both sides mean a row disappears when either its change or its
+                    // subscription is deleted, so pruning history also clears pending deliveries.
+                    table.ForeignKey(
+                        name: "FK_SubscriptionChanges_Changes_ChangeId",
+                        column: x => x.ChangeId,
+                        principalTable: "Changes",
+                        principalColumn: "ChangeId",
+                        onDelete: ReferentialAction.Cascade);
+                    table.ForeignKey(
+                        name: "FK_SubscriptionChanges_Subscriptions_SubscriptionId",
+                        column: x => x.SubscriptionId,
+                        principalTable: "Subscriptions",
+                        principalColumn: "SubscriptionId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            // Deleting a subscription removes its filters through the cascade below, so filters
+            // never outlive their subscription.
+            migrationBuilder.CreateTable(
+                name: "SubscriptionFilters",
+                columns: table => new {
+                    SubscriptionFilterId = table.Column<Guid>(nullable: false),
+                    Resource = table.Column<int>(nullable: false),
+                    Event = table.Column<int>(nullable: false),
+                    SubscriptionId = table.Column<Guid>(nullable: false),
+                    KeyPathPatterns = table.Column<string>(nullable: true)
+                },
+                constraints: table => {
+                    table.PrimaryKey("PK_SubscriptionFilters", x => x.SubscriptionFilterId);
+                    table.ForeignKey(
+                        name: "FK_SubscriptionFilters_Subscriptions_SubscriptionId",
+                        column: x => x.SubscriptionId,
+                        principalTable: "Subscriptions",
+                        principalColumn: "SubscriptionId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Jobs",
+                columns: table => new
+                {
+                    JobId = table.Column<Guid>(nullable: false),
+                    JobName = table.Column<string>(nullable: false),
+                    Priority = table.Column<int>(nullable: false, defaultValue: 500),
+                    State = table.Column<int>(nullable: false, defaultValue: 1),
+                    Progress_Numerator = table.Column<int>(nullable: false),
+                    Progress_Denominator = table.Column<int>(nullable: false),
+                    SourceLocationId = table.Column<long>(nullable: false),
+                    RenderedResult = table.Column<string>(nullable: true),
+                    RenderedHresult = table.Column<int>(nullable: true),
+                    Comment = table.Column<string>(nullable: true),
+                    SendBy = table.Column<string>(nullable: true),
+                    ProcessBy = table.Column<string>(nullable: true),
+                    CreationTimeUtc = table.Column<DateTime>(nullable: true),
+                    StartTimeUtc = table.Column<DateTime>(nullable: true),
+                    EndTimeUtc = table.Column<DateTime>(nullable: true),
+                    LastUpdateTimeUtc = table.Column<DateTime>(nullable: true),
+                    ExportInfoId = table.Column<Guid>(nullable: true),
+                    AttributesJson = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Jobs", x => x.JobId);
+                    table.ForeignKey(
+                        name: "FK_Jobs_ExportInfos_ExportInfoId",
+                        column: x => x.ExportInfoId,
+                        principalTable: "ExportInfos",
+                        principalColumn: "ExportInfoId",
+                        onDelete: ReferentialAction.Restrict);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Details",
+                columns: table => new
+                {
+                    JobId = table.Column<Guid>(nullable: false),
+                    ExporterName = table.Column<string>(nullable: true),
+                    Duration = table.Column<int>(nullable: true),
+                    FrameRate_Numerator = table.Column<int>(nullable: false),
+                    FrameRate_Denominator = table.Column<int>(nullable: false),
+                    DropFrameFlag = table.Column<bool>(nullable: true),
+                    ProjectName = table.Column<string>(nullable: true),
+                    SequenceName = table.Column<string>(nullable: true),
+                    UserProfileName = table.Column<string>(nullable: true),
+                    WindowsUserName = table.Column<string>(nullable: true),
+                    ComputerName = table.Column<string>(nullable: true),
+                    IpAddress = table.Column<string>(nullable: true),
+                    ApplicationVersion = table.Column<string>(nullable: true),
+                    ProjectFileSerializeVersion = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Details", x => x.JobId);
+                    table.ForeignKey(
+                        name: "FK_Details_Jobs_JobId",
+                        column: x => x.JobId,
+                        principalTable: "Jobs",
+                        principalColumn: "JobId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Locations",
+                columns: table => new
+                {
+                    LocationId = table.Column<long>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    OriginalPath = table.Column<string>(nullable: false),
+                    DisplayPath = table.Column<string>(nullable: false),
+                    LocationType = table.Column<string>(nullable: false),
+                    JobId = table.Column<Guid>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Locations", x => x.LocationId);
+                    table.ForeignKey(
+                        name: "FK_Locations_Jobs_JobId",
+                        column: x => x.JobId,
+                        principalTable: "Jobs",
+                        principalColumn: "JobId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Logs",
+                columns: table => new
+                {
+                    LogId = table.Column<long>(nullable: false)
+                        .Annotation("Sqlite:Autoincrement", true),
+                    JobId = table.Column<Guid>(nullable: false),
+                    DateTime = table.Column<DateTime>(nullable: true),
+                    Category = table.Column<int>(nullable: false, defaultValue: 1),
+                    Content = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Logs", x => x.LogId);
+                    table.ForeignKey(
+                        name: "FK_Logs_Jobs_JobId",
+                        column: x => x.JobId,
+                        principalTable: "Jobs",
+                        principalColumn: "JobId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Credentials",
+                columns: table => new
+                {
+                    LocationId = table.Column<long>(nullable: false),
+                    UserName = table.Column<string>(nullable: false),
+                    Password = table.Column<string>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Credentials", x => x.LocationId);
+                    table.ForeignKey(
+                        name: "FK_Credentials_Locations_LocationId",
+                        column: x => x.LocationId,
+                        principalTable: "Locations",
+                        principalColumn: "LocationId",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "WatchInfos",
+                columns: table => new
+                {
+                    WatchInfoId = table.Column<Guid>(nullable: false),
+                    WatchInfoName = table.Column<string>(nullable: false),
+                    Enabled = table.Column<bool>(nullable: false),
+                    WatchFolderLocationId = table.Column<long>(nullable: true),
+                    OutputFolderLocationId = table.Column<long>(nullable: true),
+                    WatchSubFolders = table.Column<bool>(nullable: false),
+                    DuplicateHierarchy = table.Column<bool>(nullable: false),
+                    OnlyGrowing = table.Column<bool>(nullable: false),
+                    ExportInfoId = table.Column<Guid>(nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WatchInfos", x => x.WatchInfoId);
+                    table.ForeignKey(
+                        name: "FK_WatchInfos_ExportInfos_ExportInfoId",
+                        column: x => x.ExportInfoId,
+                        principalTable: "ExportInfos",
+                        principalColumn: "ExportInfoId",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_WatchInfos_Locations_OutputFolderLocationId",
+                        column: x => x.OutputFolderLocationId,
+                        principalTable: "Locations",
+                        principalColumn: "LocationId",
+                        onDelete: ReferentialAction.Restrict);
+                    table.ForeignKey(
+                        name: "FK_WatchInfos_Locations_WatchFolderLocationId",
+                        column: x => x.WatchFolderLocationId,
+                        principalTable: "Locations",
+                        principalColumn: "LocationId",
+                        onDelete: ReferentialAction.Restrict);
+                });
+
+            migrationBuilder.InsertData(
+                table: "Config",
+                columns: new[] { "ConfigId", "DaysKeepHistory", "ProjectFolderPath" },
+                values: new object[] { 1, 30, "" });
+
+            migrationBuilder.InsertData(
+                table: "WatchSetting",
+                columns: new[] { "ConfigId", "DetectionRules", "ExistingFileRule", "NameRule", "PostConversionRule", "SameNameRule" },
+                values: new object[] { 1, "[0,2]", 2, 2, 0, 1 });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ExportPresetId",
+                table: "ExportInfos",
+                column: "ExportPresetId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportInfos_ProjectTemplateId",
+                table: "ExportInfos",
+                column: "ProjectTemplateId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ExportPresets_ExportPresetName",
+                table: "ExportPresets",
+                column: "ExportPresetName",
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Jobs_ExportInfoId",
+                table: "Jobs",
+                column: "ExportInfoId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Jobs_SourceLocationId",
+                table: "Jobs",
+                column: "SourceLocationId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Locations_JobId",
+                table: "Locations",
+                column: "JobId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Logs_JobId",
+                table: "Logs",
+                column: "JobId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_ProjectTemplates_ProjectTemplateName",
+                table: "ProjectTemplates",
+                column: "ProjectTemplateName",
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_SubscriptionChanges_SubscriptionId",
+                table: "SubscriptionChanges",
+                column: "SubscriptionId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_SubscriptionFilters_SubscriptionId",
+                table: "SubscriptionFilters",
+                column: "SubscriptionId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WatchInfos_ExportInfoId",
+                table: "WatchInfos",
+                column: "ExportInfoId",
+                unique: true);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WatchInfos_OutputFolderLocationId",
+                table: "WatchInfos",
+                column: "OutputFolderLocationId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WatchInfos_WatchFolderLocationId",
+                table: "WatchInfos",
+                column: "WatchFolderLocationId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_WatchInfos_WatchInfoName",
+                table: "WatchInfos",
+                column: "WatchInfoName",
+                unique: true);
+
+            migrationBuilder.AddForeignKey(
                 name: "FK_Jobs_Locations_SourceLocationId",
-                table: "Jobs");
-
-            // Credentials, Details, Logs and the subscription link tables hold foreign keys to
-            // other tables, so they go before their parents.
-            migrationBuilder.DropTable(
-                name: "Credentials");
-
-            migrationBuilder.DropTable(
-                name: "Details");
-
-            migrationBuilder.DropTable(
-                name: "Logs");
-
-            migrationBuilder.DropTable(
-                name: "SubscriptionChanges");
-
-            migrationBuilder.DropTable(
-                name: "SubscriptionFilters");
-
-            migrationBuilder.DropTable(
-                name: "WatchInfos");
-
-            migrationBuilder.DropTable(
-                name: "WatchSetting");
-
-            // Changes and Subscriptions are only dropped once SubscriptionChanges and
-            // SubscriptionFilters, which reference them, are gone.
-            migrationBuilder.DropTable(
-                name: "Changes");
-
-            migrationBuilder.DropTable(
-                name: "Subscriptions");
-
-            // Config is dropped after WatchSetting, whose ConfigId key cascades from it.
-            migrationBuilder.DropTable(
-                name: "Config");
-
-            // Locations can only be dropped here because the Jobs-to-Locations key was removed at
-            // the start and WatchInfos and Credentials are already gone.
-            migrationBuilder.DropTable(
-                name: "Locations");
-
-            // Jobs is dropped before ExportInfos, since Jobs.ExportInfoId references ExportInfos
-            // with Restrict.
-            migrationBuilder.DropTable(
-                name: "Jobs");
-
-            // ExportInfos must go before ExportPresets and ProjectTemplates, which it references.
-            migrationBuilder.DropTable(
-                name: "ExportInfos");
-
-            migrationBuilder.DropTable(
-                name: "ExportPresets");
-
-            migrationBuilder.DropTable(
-                name: "ProjectTemplates");
-        }
-
-        /// <summary>
-        /// Snapshot of the model at this migration, used by the migration tooling to compute later
-        /// changes. Edits here do not change the database, they only change what later migrations
-        /// are diffed against.
-        /// </summary>
-        protected override void BuildTargetModel(ModelBuilder modelBuilder)
-        {
-#pragma warning disable 612, 618
-            modelBuilder
-                .HasAnnotation("ProductVersion", "2.1.2-rtm-30932");
-
-            modelBuilder.Entity("XREService.Models.Change", b =>
-                {
-                    b.Property<long>("ChangeId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<DateTime>("DataTime");
-
-                    b.Property<int>("Event");
-
-                    b.Property<Guid?>("Id");
-
-                    b.Property<string>("KeyPath");
-
-                    b.Property<int>("Resource");
-
-                    b.Property<string>("Value");
-
-                    b.HasKey("ChangeId");
-
-                    b.ToTable("Changes");
-                });
-
-            modelBuilder.Entity("XREService.Models.Config", b =>
-                {
-                    b.Property<int>("ConfigId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<int>("DaysKeepHistory");
-
-                    b.Property<string>("ProjectFolderPath");
-
-                    b.HasKey("ConfigId");
-
-                    b.ToTable("Config");
-
-                    // Seeds exactly one Config row with ConfigId 1. The WatchSetting seed shares
-                    // this key, so the two must stay in step.
-                    b.HasData(
-                        new
-                        {
-                            ConfigId = 1,
-                            DaysKeepHistory = 30,
-                            ProjectFolderPath = ""
-                        });
-                });
-
-            // Credential shares its primary key with its Location, so a location holds at most one
-            // credential.
-            modelBuilder.Entity("XREService.Models.Credential", b =>
-                {
-                    b.Property<long>("LocationId");
-
-                    b.Property<string>("Password");
-
-                    b.Property<string>("UserName")
-                        .IsRequired();
-
-                    // The key is LocationId itself, giving a one-to-one row per location that is
-                    // removed by cascade with it.
-                    b.HasKey("LocationId");
-
-                    b.ToTable("Credentials");
-                });
-
-            modelBuilder.Entity("XREService.Models.Detail", b =>
-                {
-                    // Detail is keyed by JobId, so each job has at most one Detail row.
-                    b.Property<Guid>("JobId");
-
-                    b.Property<string>("ApplicationVersion");
-
-                    b.Property<string>("ComputerName");
-
-                    b.Property<bool?>("DropFrameFlag");
-
-                    b.Property<int?>("Duration");
-
-                    b.Property<string>("ExporterName");
-
-                    b.Property<string>("IpAddress");
-
-                    b.Property<string>("ProjectFileSerializeVersion");
-
-                    b.Property<string>("ProjectName");
-
-                    b.Property<string>("SequenceName");
-
-                    b.Property<string>("UserProfileName");
-
-                    b.Property<string>("WindowsUserName");
-
-                    b.HasKey("JobId");
-
-                    b.ToTable("Details");
-                });
-
-            modelBuilder.Entity("XREService.Models.ExportInfo", b =>
-                {
-                    b.Property<Guid>("ExportInfoId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<bool>("DisplayTimecode");
-
-                    b.Property<bool>("ExportBetweenInOut");
-
-                    b.Property<bool>("ExportGrowing");
-
-                    // ExportPresetId is required, so every export info needs a preset. Deleting
-                    // the preset cascades to its export infos.
-                    b.Property<Guid>("ExportPresetId");
-
-                    b.Property<bool>("ExportTo16bit2ch");
-
-                    // ProjectTemplateId is optional. Deleting a template sets this to null instead
-                    // of removing the export info.
-                    b.Property<Guid?>("ProjectTemplateId");
-
-                    b.Property<bool>("RestripeTimeCode");
-
-                    b.Property<string>("StartTimeCode");
-
-                    b.HasKey("ExportInfoId");
-
-                    b.HasIndex("ExportPresetId");
-
-                    b.HasIndex("ProjectTemplateId");
-
-                    b.ToTable("ExportInfos");
-                });
-
-            modelBuilder.Entity("XREService.Models.ExportPreset", b =>
-                {
-                    b.Property<Guid>("ExportPresetId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<string>("Contents")
-                        .IsRequired();
-
-                    b.Property<bool>("CustomFolderSelectionDialog");
-
-                    b.Property<int>("DynamicCapability");
-
-                    b.Property<string>("ExportPresetName")
-                        .IsRequired();
-
-                    b.Property<string>("ExportPresetVisibleName")
-                        .IsRequired();
-
-                    b.Property<string>("FileExtentions");
-
-                    b.Property<int>("StaticCapability");
-
-                    b.HasKey("ExportPresetId");
-
-                    // Preset names must be unique, so inserting a duplicate name fails at the
-                    // database.
-                    b.HasIndex("ExportPresetName")
-                        .IsUnique();
-
-                    b.ToTable("ExportPresets");
-                });
-
-            modelBuilder.Entity("XREService.Models.Job", b =>
-                {
-                    b.Property<Guid>("JobId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<string>("AttributesJson");
-
-                    b.Property<string>("Comment");
-
-                    // Marked as generated on add, so the value comes from the store when the row
-                    // is inserted.
-                    b.Property<DateTime?>("CreationTimeUtc")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<DateTime?>("EndTimeUtc");
-
-                    b.Property<Guid?>("ExportInfoId");
-
-                    b.Property<string>("JobName")
-                        .IsRequired();
-
-                    b.Property<DateTime?>("LastUpdateTimeUtc")
-                        .ValueGeneratedOnAdd();
-
-                    // When no priority is set, rows get 500. EF treats a CLR default of 0 as
-                    // unset, so an explicit 0 would be replaced by 500.
-                    b.Property<int>("Priority")
-                        .ValueGeneratedOnAdd()
-                        .HasDefaultValue(500);
-
-                    b.Property<string>("ProcessBy");
-
-                    b.Property<int?>("RenderedHresult");
-
-                    b.Property<string>("RenderedResult");
-
-                    b.Property<string>("SendBy");
-
-                    b.Property<long>("SourceLocationId");
-
-                    b.Property<DateTime?>("StartTimeUtc");
-
-                    // State defaults to 1 on insert. An explicit 0 is likewise replaced by the
-                    // default.
-                    b.Property<int>("State")
-                        .ValueGeneratedOnAdd()
-                        .HasDefaultValue(1);
-
-                    b.HasKey("JobId");
-
-                    b.HasIndex("ExportInfoId");
-
-                    b.HasIndex("SourceLocationId");
-
-                    b.ToTable("Jobs");
-                });
-
-            modelBuilder.Entity("XREService.Models.Location", b =>
-                {
-                    b.Property<long>("LocationId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<string>("DisplayPath")
-                        .IsRequired();
-
-                    b.Property<string>("LocationType")
-                        .IsRequired();
-
-                    b.Property<string>("OriginalPath")
-                        .IsRequired();
-
-                    b.HasKey("LocationId");
-
-                    b.ToTable("Locations");
-
-                    // Source and Destination share the Locations table through this string column.
-                    // A base row carries the value "Location".
-                    b.HasDiscriminator<string>("LocationType").HasValue("Location");
-                });
-
-            modelBuilder.Entity("XREService.Models.Log", b =>
-                {
-                    b.Property<long>("LogId")
-                        .ValueGeneratedOnAdd();
-
-                    // Category defaults to 1. An explicit 0 is replaced by the default on insert.
-                    b.Property<int>("Category")
-                        .ValueGeneratedOnAdd()
-                        .HasDefaultValue(1);
-
-                    b.Property<string>("Content");
-
-                    b.Property<DateTime?>("DateTime")
-                        .ValueGeneratedOnAdd();
-
-                    // Every log belongs to a job, and the job's deletion removes its logs.
-                    b.Property<Guid>("JobId");
-
-                    b.HasKey("LogId");
-
-                    b.HasIndex("JobId");
-
-                    b.ToTable("Logs");
-                });
-
-            modelBuilder.Entity("XREService.Models.ProjectTemplate", b =>
-                {
-                    b.Property<Guid>("ProjectTemplateId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<string>("ProjectTemplateName")
-                        .IsRequired();
-
-                    b.Property<string>("ProjectTemplatePath")
-                        .IsRequired();
-
-                    b.HasKey("ProjectTemplateId");
-
-                    b.HasIndex("ProjectTemplateName")
-                        .IsUnique();
-
-                    b.ToTable("ProjectTemplates");
-                });
-
-            modelBuilder.Entity("XREService.Models.Subscription", b =>
-                {
-                    b.Property<Guid>("SubscriptionId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<DateTime?>("Expiry");
-
-                    b.HasKey("SubscriptionId");
-
-                    b.ToTable("Subscriptions");
-                });
-
-            modelBuilder.Entity("XREService.Models.SubscriptionChange", b =>
-                {
-                    b.Property<long>("ChangeId");
-
-                    b.Property<Guid>("SubscriptionId");
-
-                    // Composite key, so one change is linked to a given subscription at most once.
-                    b.HasKey("ChangeId", "SubscriptionId");
-
-                    b.HasIndex("SubscriptionId");
-
-                    b.ToTable("SubscriptionChanges");
-                });
-
-            modelBuilder.Entity("XREService.Models.SubscriptionFilter", b =>
-                {
-                    b.Property<Guid>("SubscriptionFilterId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<int>("Event");
-
-                    b.Property<string>("KeyPathPatterns");
-
-                    b.Property<int>("Resource");
-
-                    b.Property<Guid>("SubscriptionId");
-
-                    b.HasKey("SubscriptionFilterId");
-
-                    b.HasIndex("SubscriptionId");
-
-                    b.ToTable("SubscriptionFilters");
-                });
-
-            modelBuilder.Entity("XREService.Models.WatchInfo", b =>
-                {
-                    b.Property<Guid>("WatchInfoId")
-                        .ValueGeneratedOnAdd();
-
-                    b.Property<bool>("DuplicateHierarchy");
-
-                    b.Property<bool>("Enabled");
-
-                    b.Property<Guid?>("ExportInfoId");
-
-                    b.Property<bool>("OnlyGrowing");
-
-                    b.Property<long?>("OutputFolderLocationId");
-
-                    b.Property<long?>("WatchFolderLocationId");
-
-                    b.Property<string>("WatchInfoName")
-                        .IsRequired();
-
-                    b.Property<bool>("WatchSubFolders");
-
-                    b.HasKey("WatchInfoId");
-
-                    // Unique index, so a single ExportInfo can back only one WatchInfo. A null
-                    // ExportInfoId is not counted as a duplicate in SQLite.
-                    b.HasIndex("ExportInfoId")
-                        .IsUnique();
-
-                    b.HasIndex("OutputFolderLocationId");
-
-                    b.HasIndex("WatchFolderLocationId");
-
-                    // Watch names must be unique across all watch infos.
-                    b.HasIndex("WatchInfoName")
-                        .IsUnique();
-
-                    b.ToTable("WatchInfos");
-                });
-
-            modelBuilder.Entity("XREService.Models.WatchSetting", b =>
-                {
-                    // WatchSetting shares Config's key, making it one-to-one with Config.
-                    b.Property<int>("ConfigId");
-
-                    b.Property<string>("DetectionRules");
-
-                    b.Property<int>("ExistingFileRule");
-
-                    b.Property<int>("NameRule");
-
-                    b.Property<int>("PostConversionRule");
-
-                    b.Property<int>("SameNameRule");
-
-                    b.HasKey("ConfigId");
-
-                    b.ToTable("WatchSetting");
-
-                    // Seeded against ConfigId 1, which must match the seeded Config row for the
-                    // foreign key to hold.
-                    b.HasData(
-                        new
-                        {
-                            ConfigId = 1,
-                            DetectionRules = "[0,2]",
-                            ExistingFileRule = 2,
-                            NameRule = 2,
-                            PostConversionRule = 0,
-                            SameNameRule = 1
-                        });
-                });
-
-            modelBuilder.Entity("XREService.Models.Destination", b =>
-                {
-                    // Destination is stored in Locations and tied to its job through the nullable
-                    // JobId.
-                    b.HasBaseType("XREService.Models.Location");
-
-                    b.Property<Guid?>("JobId");
-
-                    b.HasIndex("JobId");
-
-                    // Under the discriminator mapping above, the rows live in Locations.
-                    b.ToTable("Locations");
-
-                    b.HasDiscriminator().HasValue("Destination");
-                });
-
-            modelBuilder.Entity("XREService.Models.Source", b =>
-                {
-                    b.HasBaseType("XREService.Models.Location");
-
-                    b.ToTable("Locations");
-
-                    b.HasDiscriminator().HasValue("Source");
-                });
-
-            modelBuilder.Entity("XREService.Models.Credential", b =>
-                {
-                    b.HasOne("XREService.Models.Location")
-                        .WithOne("Credential")
-                        .HasForeignKey("XREService.Models.Credential", "LocationId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-
-            modelBuilder.Entity("XREService.Models.Detail", b =>
-                {
-                    b.HasOne("XREService.Models.Job")
-                        .WithOne("Detail")
-                        .HasForeignKey("XREService.Models.Detail", "JobId")
-                        .OnDelete(DeleteBehavior.Cascade);
-
-                    // FrameRate is an owned value stored as Numerator and Denominator columns
-                    // inside Details, keyed by the owner's JobId. For example, 30000/1001 is
-                    // stored as those two integers.
-                    b.OwnsOne("XREService.Models.Fraction", "FrameRate", b1 =>
-                        {
-                            b1.Property<Guid>("DetailJobId");
-
-                            b1.Property<int>("Denominator");
-
-                            b1.Property<int>("Numerator");
-
-                            b1.ToTable("Details");
-
-                            b1.HasOne("XREService.Models.Detail")
-                                .WithOne("FrameRate")
-                                .HasForeignKey("XREService.Models.Fraction", "DetailJobId")
-                                .OnDelete(DeleteBehavior.Cascade);
-                        });
-                });
-
-            modelBuilder.Entity("XREService.Models.ExportInfo", b =>
-                {
-                    b.HasOne("XREService.Models.ExportPreset")
-                        .WithMany("ExportInfos")
-                        .HasForeignKey("ExportPresetId")
-                        .OnDelete(DeleteBehavior.Cascade);
-
-                    b.HasOne("XREService.Models.ProjectTemplate")
-                        .WithMany("ExportInfos")
-                        .HasForeignKey("ProjectTemplateId")
-                        .OnDelete(DeleteBehavior.SetNull);
-                });
-
-            modelBuilder.Entity("XREService.Models.Job", b =>
-                {
-                    // Restrict prevents deleting an ExportInfo that is still used by a job.
-                    b.HasOne("XREService.Models.ExportInfo", "ExportInfo")
-                        .WithMany()
-                        .HasForeignKey("ExportInfoId")
-                        .OnDelete(DeleteBehavior.Restrict);
-
-                    // Deleting a Source location cascades to the jobs that read from it.
-                    b.HasOne("XREService.Models.Source", "Source")
-                        .WithMany()
-                        .HasForeignKey("SourceLocationId")
-                        .OnDelete(DeleteBehavior.Cascade);
-
-                    // Progress is an owned fraction stored in Jobs' own columns. For example, 3 of
-                    // 10 units done is stored as Numerator 3, Denominator 10.
-                    b.OwnsOne("XREService.Models.Fraction", "Progress", b1 =>
-                        {
-                            b1.Property<Guid>("JobId");
-
-                            b1.Property<int>("Denominator");
-
-                            b1.Property<int>("Numerator");
-
-                            b1.ToTable("Jobs");
-
-                            b1.HasOne("XREService.Models.Job")
-                                .WithOne("Progress")
-                                .HasForeignKey("XREService.Models.Fraction", "JobId")
-                                .OnDelete(DeleteBehavior.Cascade);
-                        });
-                });
-
-            modelBuilder.Entity("XREService.Models.Log", b =>
-                {
-                    b.HasOne("XREService.Models.Job")
-                        .WithMany("Logs")
-                        .HasForeignKey("JobId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-
-            modelBuilder.Entity("XREService.Models.SubscriptionChange", b =>
-                {
-                    b.HasOne("XREService.Models.Change", "Change")
-                        .WithMany("SubscriptionChanges")
-                        .HasForeignKey("ChangeId")
-                        .OnDelete(DeleteBehavior.Cascade);
-
-                    b.HasOne("XREService.Models.Subscription", "Subscription")
-                        .WithMany("SubscriptionChanges")
-                        .HasForeignKey("SubscriptionId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-
-            modelBuilder.Entity("XREService.Models.SubscriptionFilter", b =>
-                {
-                    b.HasOne("XREService.Models.Subscription")
-                        .WithMany("Filters")
-                        .HasForeignKey("SubscriptionId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-
-            modelBuilder.Entity("XREService.Models.WatchInfo", b =>
-                {
-                    // Restrict keeps an ExportInfo from being deleted while a watch info points to
-                    // it.
-                    b.HasOne("XREService.Models.ExportInfo", "ExportInfo")
-                        .WithOne()
-                        .HasForeignKey("XREService.Models.WatchInfo", "ExportInfoId")
-                        .OnDelete(DeleteBehavior.Restrict);
-
-                    // No delete behavior is given for these optional keys, so EF's default for an
-                    // optional relationship applies.
-                    b.HasOne("XREService.Models.Destination", "OutputFolder")
-                        .WithMany()
-                        .HasForeignKey("OutputFolderLocationId");
-
-                    b.HasOne("XREService.Models.Source", "WatchFolder")
-                        .WithMany()
-                        .HasForeignKey("WatchFolderLocationId");
-                });
-
-            modelBuilder.Entity("XREService.Models.WatchSetting", b =>
-                {
-                    b.HasOne("XREService.Models.Config")
-                        .WithOne("WatchSetting")
-                        .HasForeignKey("XREService.Models.WatchSetting", "ConfigId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-
-            modelBuilder.Entity("XREService.Models.Destination", b =>
-                {
-                    // Deleting a job cascades to its destination locations.
-                    b.HasOne("XREService.Models.Job")
-                        .WithMany("Destinations")
-                        .HasForeignKey("JobId")
-                        .OnDelete(DeleteBehavior.Cascade);
-                });
-#pragma warning restore 612, 618
+                table: "Jobs",
+                column: "SourceLocationId",
+                principalTable: "Locations",
+                principalColumn: "LocationId",
+                onDelete: ReferentialAction.Cascade);
         }
     }
 }
