@@ -76,12 +76,12 @@ namespace XREService.Controllers
       {
         if (exportPreset.StaticCapabilityMask == null)
         {
-          exportPreset.StaticCapabilityMask = 0x07FFFC7F;
+          exportPreset.StaticCapabilityMask = (int)CtsPlugInStaticCaps.CtsPlugInStaticExporterCapsMask_v1;
         }
 
         if (exportPreset.DynamicCapabilityMask == null)
         {
-          exportPreset.DynamicCapabilityMask = 0x0000403;
+          exportPreset.DynamicCapabilityMask = (int)CtsPlugInDynamicCaps.CtsPlugInDynamicExporterCapsMask_v1;
         }
       }
       return _repository.PostAsync(exportPreset);
