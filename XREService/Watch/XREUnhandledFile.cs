@@ -71,23 +71,23 @@ namespace XREService.Watch
 					if (query_result.Count() > 0)
 						throw new ArgumentException();
 
-					var _query = await context.WatchInfos
+					var watchInfos = await context.WatchInfos
 						.Include(x => x.WatchFolder)
 						.Where(x => x.WatchFolder.OriginalPath == watchFolder)
 						.ToListAsync();
 					// The record is only added when some WatchInfo has a WatchFolder whose
 					// OriginalPath equals watchFolder. Otherwise SaveChangesAsync runs with
 					// nothing pending and the file is not recorded, with no error.
-					if (_query.Count() >= 1)
+					if (watchInfos.Count() >= 1)
 					{
-						var obj = new UnhandledFile
+						var file = new UnhandledFile
 						{
 							WatchFolder = watchFolder,
 							FileName = pFileInfo.Name,
 							Size = pFileInfo.size,
 							LastUpdateTime = FILETIME2DateTime(pFileInfo.DateTimeModified),
 						};
-						context.UnhandledFiles.Add(obj);
+						context.UnhandledFiles.Add(file);
 					}
 					await context.SaveChangesAsync();
 				}
@@ -120,13 +120,13 @@ namespace XREService.Watch
 					// A missing file is reported as ArgumentException. The caller sees it wrapped
 					// in an AggregateException through task.Result in FindFileInfo.
 					if (query_result.Count() <= 0) throw new ArgumentException();
-					var q = query_result.First<UnhandledFile>();
+					var file = query_result.First<UnhandledFile>();
 
 					var info = _xreWatch.CreateUnhandledFileInfo();
 
-					info.Name = q.FileName;
-					info.size = q.Size;
-					info.DateTimeModified = DateTime2FILETIME(q.LastUpdateTime);
+					info.Name = file.FileName;
+					info.size = file.Size;
+					info.DateTimeModified = DateTime2FILETIME(file.LastUpdateTime);
 					return info;
 				}
 				catch (Exception ex)
